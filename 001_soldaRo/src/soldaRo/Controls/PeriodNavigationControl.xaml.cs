@@ -1,0 +1,32 @@
+using soldaRo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace soldaRo.Controls
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PeriodNavigationControl : ContentView
+    {
+
+        public bool NotDisplayPreviewPeriod
+        {
+            get => (bool)GetValue(DisplayPreviewPeriodProperty);
+            set
+            {
+                if (NotDisplayPreviewPeriod == value)
+                    return;
+
+                SetValue(DisplayPreviewPeriodProperty, value);
+                PreviewPeriodText.IsVisible = value ? false : true;
+                OnPropertyChanged(nameof(NotDisplayPreviewPeriod));
+            }
+        }
+        public static BindableProperty DisplayPreviewPeriodProperty =
+           BindableProperty.Create(nameof(NotDisplayPreviewPeriod), typeof(bool), typeof(PeriodNavigationControl), default(bool));
+
+        public PeriodNavigationControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using Xamarin.Forms;
+using soldaRo.Models;
+using soldaRo.Models.ApiSettings;
+using soldaRo.Services;
+using soldaRo.Views;
+
+namespace soldaRo.ViewModels
+{
+    public abstract class BaseRatingViewModel : HasPeriodViewModel
+    {
+        private RatingDisplaySettingsModel _ratingDisplaySettings;
+
+        public RatingDisplaySettingsModel RatingDisplaySettings
+        {
+            get { return _ratingDisplaySettings; }
+            set
+            {
+                if (Equals(_ratingDisplaySettings, value))
+                {
+                    return;
+                }
+                _ratingDisplaySettings = value;
+                SendPropertyChanged(nameof(RatingDisplaySettings));
+            }
+        }
+        public Command ViewSettingsCommand => new Command(DisplaySettings);
+
+        public bool IsVisibleChart
+        {
+            get => _isVisibleChart;
+            set
+            {
+                if (_isVisibleChart == value)
+                {
+                    return;
+                }
+
+                _isVisibleChart = value;
+                SendPropertyChanged(nameof(IsVisibleChart));
+                FirePropertyChanged(nameof(IsVisibleChart));
+            }
+        }
+
+        private bool _isVisibleChart = true;
+        protected abstract DisplayRatingType GetDisplayType();
+
+        public BaseRatingViewModel() : base()
+        {
+            RatingDisplaySettings = SettingsService.Instance.GetRatingDisplaySettings();
+        }
+
+
+
+        public async void DisplaySettings()
+        {
+            IsVisibleChart = false;
+
+            var rds = SettingsService.Instance.GetRatingDisplaySettings();
+
+            var page = new RatingDisplaySettingsView(GetDisplayType())
+            {
+                BackNotification = () =>
+                {
+                    var nrds = SettingsService.Instance.GetRatingDisplaySettings();
+                    if (nrds.SortByDesc != RatingDisplaySettings.SortByDesc
+                        || nrds.YesterdayHour != RatingDisplaySettings.YesterdayHour
+                        || nrds.ShowAll != RatingDisplaySettings.ShowAll
+                        || nrds.IsPie != RatingDisplaySettings.IsPie
+                        || nrds.Use3D != RatingDisplaySettings.Use3D
+                        )
+                    {
+                        RatingDisplaySettings = nrds;
+                        FirePropertyChanged(nameof(RatingDisplaySettings));
+                        OnChangePeriod();
+                    }
+
+                    Device.StartTimer(TimeSpan.FromMilliseconds(250), () =>
+                    {
+                        IsVisibleChart = true;
+                        return false;
+                    });
+                }
+            };
+
+            await NavigationService.Instance.NavigateModalAsync(page);
+        }
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using soldaRo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace soldaRo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RatingDetailView : HasBackNotificationPage
+    {
+        public RatingDetailView()
+        {
+            InitializeComponent();
+            
+            var dt = new DataTemplate(() =>
+            {
+                var emptyTextConverter = (Resources.TryGetValue("EmptyText", out var pageConverter)
+                    ? pageConverter
+                    : Application.Current.Resources["EmptyText"]) as IValueConverter;
+
+                var grid = new Grid
+                { RowSpacing = 0, Padding = new Thickness(5, 0) };
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(45, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(45, GridUnitType.Star) });
+
+                var orderLabel = new Label()
+                {
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                };
+                orderLabel.SetBinding(Label.TextProperty, nameof(RatingDetailListItemViewModel.Order));
+                grid.Children.Add(orderLabel);
+
+                //name cells
+                var namesGrid = new Grid();
+                namesGrid.SetValue(Grid.ColumnProperty, 1);
+                namesGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
+                namesGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
+
+                var singleNameLabel = new Label();
+                singleNameLabel.SetBinding(Label.TextProperty,
+                new Binding("Current.Name",
+                converter: emptyTextConverter,
+                converterParameter: "wordNoData"));
+                singleNameLabel.FontSize = Device.GetNamedSize(NamedSize.Small, singleNameLabel);
+                singleNameLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorCurrentPeriod");
+
+                namesGrid.Children.Add(singleNameLabel);
+
+                //indicator cells
+                var indicatorGrid = new Grid { RowSpacing = 0 };
+                indicatorGrid.SetValue(Grid.RowProperty, 1);
+                indicatorGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
+                indicatorGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
+                indicatorGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+                indicatorGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+
+                var currentPercentIndicatorValueLabel = new Label();
+                currentPercentIndicatorValueLabel.SetBinding(Label.TextProperty,
+                new Binding("Current.Percent",
+                stringFormat: "{0:N2}%",
+                converter: emptyTextConverter,
+                converterParameter: "wordNoData"));
+                currentPercentIndicatorValueLabel.LineBreakMode = LineBreakMode.NoWrap;
+                currentPercentIndicatorValueLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
+                currentPercentIndicatorValueLabel.FontSize = Device.GetNamedSize(NamedSize.Small, currentPercentIndicatorValueLabel);
+                currentPercentIndicatorValueLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorCurrentPeriod");
+                indicatorGrid.Children.Add(currentPercentIndicatorValueLabel);
+
+                var currentIndicatorValueLabel = new Label();
+                currentIndicatorValueLabel.SetBinding(Label.TextProperty,
+                new Binding("Current.DisplayValue",
+                converter: emptyTextConverter,
+                converterParameter: "wordNoData"));
+                currentIndicatorValueLabel.LineBreakMode = LineBreakMode.NoWrap;
+                currentIndicatorValueLabel.FontSize = Device.GetNamedSize(NamedSize.Small, currentIndicatorValueLabel);
+                currentIndicatorValueLabel.HorizontalTextAlignment = TextAlignment.End;
+                currentIndicatorValueLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorCurrentPeriod");
+                currentIndicatorValueLabel.SetValue(Grid.ColumnProperty, 1);
+                indicatorGrid.Children.Add(currentIndicatorValueLabel);
+
+                //progress cells
+                var progressIndicator = new ProgressBar();
+                progressIndicator.SetValue(Grid.ColumnSpanProperty, 2);
+                progressIndicator.SetValue(Grid.RowProperty, 1);
+                progressIndicator.SetBinding(ProgressBar.ProgressProperty,
+                new Binding("Current.Progress"));
+                progressIndicator.SetDynamicResource(VisualElement.StyleProperty, "ProgressCurrentPeriod");
+                progressIndicator.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
+
+                indicatorGrid.Children.Add(progressIndicator);
+
+
+                namesGrid.Children.Add(indicatorGrid);
+                grid.Children.Add(namesGrid);
+                var columnIndicatorGrid = new Grid();
+                columnIndicatorGrid.SetValue(Grid.ColumnProperty, 2);
+                columnIndicatorGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
+                columnIndicatorGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
+
+                var previewNameLabel = new Label();
+                previewNameLabel.SetBinding(Label.TextProperty,
+                new Binding("Preview.Name",
+                converter: emptyTextConverter,
+                converterParameter: "wordNoData"));
+                previewNameLabel.FontSize = Device.GetNamedSize(NamedSize.Small, previewNameLabel);
+                previewNameLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorPreviewPeriod");
+                columnIndicatorGrid.Children.Add(previewNameLabel);
+
+                var multiplePercentIndicatorValueLabel = new Label();
+                multiplePercentIndicatorValueLabel.SetBinding(Label.TextProperty,
+                new Binding("Preview.Percent",
+                stringFormat: "{0:N2}%",
+                converter: emptyTextConverter,
+                converterParameter: "wordNoData"));
+                multiplePercentIndicatorValueLabel.LineBreakMode = LineBreakMode.NoWrap;
+                multiplePercentIndicatorValueLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
+                multiplePercentIndicatorValueLabel.FontSize = Device.GetNamedSize(NamedSize.Small, multiplePercentIndicatorValueLabel);
+                multiplePercentIndicatorValueLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorPreviewPeriod");
+
+                var previewIndicatorValueLabel = new Label();
+                previewIndicatorValueLabel.SetBinding(Label.TextProperty,
+                new Binding("Preview.DisplayValue", converter: emptyTextConverter, converterParameter: "wordNoData"));
+                previewIndicatorValueLabel.HorizontalTextAlignment = TextAlignment.End;
+                previewIndicatorValueLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
+                previewIndicatorValueLabel.FontSize = Device.GetNamedSize(NamedSize.Small, previewIndicatorValueLabel);
+                previewIndicatorValueLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorPreviewPeriod");
+                previewIndicatorValueLabel.SetValue(Grid.ColumnProperty, 1);
+
+                var multipleProgressIndicator = new ProgressBar();
+                multipleProgressIndicator.SetValue(Grid.ColumnSpanProperty, 2);
+                multipleProgressIndicator.SetValue(Grid.RowProperty, 1);
+                multipleProgressIndicator.SetBinding(ProgressBar.ProgressProperty,
+                new Binding("Preview.Progress"));
+                multipleProgressIndicator.SetDynamicResource(VisualElement.StyleProperty, "ProgressPreviewPeriod");
+                multipleProgressIndicator.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
+
+                var columnGrid = new Grid { RowSpacing = 0 };
+                columnGrid.SetValue(Grid.RowProperty, 1);
+                columnGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
+                columnGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
+                columnGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+                columnGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+                columnGrid.Children.Add(multiplePercentIndicatorValueLabel);
+                columnGrid.Children.Add(previewIndicatorValueLabel);
+                columnGrid.Children.Add(multipleProgressIndicator);
+                columnIndicatorGrid.Children.Add(columnGrid);
+                grid.Children.Add(columnIndicatorGrid);
+
+                return new ViewCell { View = grid };
+            });
+            ListItems.ItemTemplate = dt;
+        }
+    }
+}

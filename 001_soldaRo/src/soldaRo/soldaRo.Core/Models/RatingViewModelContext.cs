@@ -1,0 +1,18 @@
+using System;
+
+namespace soldaRo.Models
+{
+    public class RatingViewModelContext
+    {
+        public RatingSettingsModel Settings { get; set; }
+        public bool SortByDesc { get; set; }
+        public DateRange Period { get; set; }
+
+        public bool UserYesterdayHour { get; set; }
+
+        public Action<Guid> Edit { get; set; }
+        public Action<Guid> Delete { get; set; }
+        public Action<Guid> Copy { get; set; }
+        public Action<Guid, DirectionType> Move { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace soldaRo.Models.Report
+{
+    internal class ReportFilterModel
+    {
+    }
+}
