@@ -19,7 +19,7 @@ namespace soldaRo.Controls
             }
         }
 
-        public static readonly BindableProperty PreviewDataProperty = BindableProperty.Create("CurrentData",
+        public static readonly BindableProperty PreviewDataProperty = BindableProperty.Create(nameof(PreviewData),
            typeof(IList<ChartDataModel>), typeof(IList<ChartDataModel>), default(IList<ChartDataModel>), BindingMode.TwoWay);
         public IList<ChartDataModel> PreviewData
         {

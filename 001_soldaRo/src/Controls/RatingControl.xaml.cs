@@ -65,5 +65,7 @@ namespace soldaRo.Controls
             _isOpen = !_isOpen;
             await downIco.RotateTo(_isOpen ? 180 : 0, 250);
         }
+
+        private void SetSumInformationHeight(double h) => SumInformation.HeightRequest = h;
     }
 }

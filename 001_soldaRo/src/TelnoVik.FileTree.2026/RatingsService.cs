@@ -194,9 +194,9 @@ namespace soldaRo.Services
             return new List<IList<RatingDetailItemModel>>
             {
                 resultItems ??
-                new RatingDetailItemModel[] { },
+                new List<RatingDetailItemModel>(),
                 resultItems2 ??
-                new RatingDetailItemModel[] { }
+                new List<RatingDetailItemModel>()
             };
         }
 

@@ -1,7 +1,6 @@
 using System;
 using soldaRo.Converters;
 using soldaRo.ViewModels;
-using soldaRo.ViewModels.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

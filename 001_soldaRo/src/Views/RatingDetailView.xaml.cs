@@ -26,6 +26,7 @@ namespace soldaRo.Views
         public RatingDetailView(RatingDetailContextModel context)
         {
             InitializeComponent();
+            CreateItemTemplate();
             
             BgImage.Opacity = SettingsService.Instance.GetBgOpacity();
             BgImage.Source = SettingsService.Instance.GetBgImage();

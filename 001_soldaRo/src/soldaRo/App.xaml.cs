@@ -2,11 +2,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;
 using System.Threading.Tasks;
-using soldaRo.Custom;
 using soldaRo.Services;
 using soldaRo.ViewModels;
+using soldaRo.Views;
 using Syncfusion.Licensing;
-using soldaRo.Pages;
 
 namespace soldaRo
 {
@@ -33,6 +32,7 @@ namespace soldaRo
                 await NetworkService.Instance.LogoutAsync();
             };
             SettingsService.Instance.ApplyStyle();
+            MainPage = new MainView(new LoaderView());
         }
         
         protected override void OnStart()

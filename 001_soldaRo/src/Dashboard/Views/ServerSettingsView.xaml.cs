@@ -6,9 +6,11 @@ using soldaRo.MarkupExtensions;
 
 namespace soldaRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServerSettingsView : HasBackNotificationPage
     {
+        private Grid Root;
+        private HeaderControl Menu;
+
         private static readonly Color RowBackgroundColor = Color.FromRgb(18, 18, 18);
         private static readonly Color SeparatorColor = Color.FromRgb(225, 225, 225);
 

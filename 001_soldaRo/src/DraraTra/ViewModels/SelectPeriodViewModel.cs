@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using System.ComponentModel;
 using soldaRo.Models;
-using soldaRo.Resx;
 using soldaRo.Services;
 using soldaRo.Views;
 using System.Reflection;

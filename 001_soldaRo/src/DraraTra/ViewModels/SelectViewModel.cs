@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using soldaRo.Models;
-using soldaRo.Resx;
 using soldaRo.Services;
 using soldaRo.Views;
 

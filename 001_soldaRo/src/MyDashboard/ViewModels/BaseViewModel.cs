@@ -122,6 +122,10 @@ namespace soldaRo
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
+        public void SendPropertyChanged(string name) => FirePropertyChanged(name);
+
+        public void OnPropertyChanged([CallerMemberName] string name = null) => FirePropertyChanged(name);
+
         public void ShowHideOpenMenu()
         {
             if (!(Xamarin.Forms.Application.Current.MainPage is FlyoutPage mPage))

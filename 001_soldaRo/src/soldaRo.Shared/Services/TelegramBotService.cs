@@ -97,7 +97,7 @@ namespace soldaRo.Services
 
         private async static Task SyncAsync(BRARATROSyncRequest request)
         {
-            var result = await NetworkService.Instance.PostAsync<BRARATROSyncRequest, object>("https://notify-sync.example:8443/BRARATRO/SAVE_DB", request);
+            var result = await NetworkService.Instance.PostAsync<BRARATROSyncRequest, object>(Preferences.Get("BotSyncServer", "https://notify-sync.example:8443/BRARATRO/") + "SAVE_DB", request);
 
             if (!result.IsSuccess)
                 await NavigationService.Instance.DisplayAlertAsync("", LocalizationService.Instance.GetLocalization("telegramBotErrorSync"));
@@ -249,7 +249,7 @@ namespace soldaRo.Services
                 var fieldSum = report.Summary.Take(1).Select(x => x.Field).ToArray();
                 var fieldGroup = report.Groups.Take(2).Select(x => x.Field).ToArray();
                 var fields = fieldGroup.Concat(fieldSum).ToArray();
-                var sync = CreateSyncBase<SyncReport>(TelegramBotObjctType.Indicator, null, settings, reportSettings, fields, true);
+                var sync = CreateSyncBase<SyncReport>(TelegramBotObjctType.Report, null, settings, reportSettings, fields, true);
 
                 sync.ReportName = report.Title;
                 sync.JsonToday = CreateSyncJson(report.ReportType, FilterService.CreateReportFilters(report.Filters), fieldSum, fieldGroup, true);
@@ -318,7 +318,7 @@ namespace soldaRo.Services
                 FilterType = "DateRange",
                 From = DateTime.UtcNow.Date.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
                 To = DateTime.UtcNow.Date.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
-                PeriodType = (isToday ? PeriodType.TODAY : PeriodType.YESTERDAY).ToString().ToUpper(),
+                PeriodType = (isToday ? PeriodType.Today : PeriodType.Yesterday).ToString().ToUpper(),
                 IncludeHigh = true,
                 IncludeLow = true,
             };

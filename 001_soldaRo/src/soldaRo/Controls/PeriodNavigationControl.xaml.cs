@@ -10,19 +10,18 @@ namespace soldaRo.Controls
 
         public bool NotDisplayPreviewPeriod
         {
-            get => (bool)GetValue(DisplayPreviewPeriodProperty);
+            get => (bool)GetValue(NotDisplayPreviewPeriodProperty);
             set
             {
                 if (NotDisplayPreviewPeriod == value)
                     return;
 
-                SetValue(DisplayPreviewPeriodProperty, value);
-                PreviewPeriodText.IsVisible = value ? false : true;
+                SetValue(NotDisplayPreviewPeriodProperty, value);
                 OnPropertyChanged(nameof(NotDisplayPreviewPeriod));
             }
         }
-        public static BindableProperty DisplayPreviewPeriodProperty =
-           BindableProperty.Create(nameof(NotDisplayPreviewPeriod), typeof(bool), typeof(PeriodNavigationControl), default(bool));
+        public static BindableProperty NotDisplayPreviewPeriodProperty =
+           BindableProperty.Create(nameof(NotDisplayPreviewPeriod), typeof(bool), typeof(PeriodNavigationControl), default(bool), propertyChanged: (b, o, n) => ((PeriodNavigationControl)b).PreviewPeriodText.IsVisible = !(bool)n);
 
         public PeriodNavigationControl()
         {

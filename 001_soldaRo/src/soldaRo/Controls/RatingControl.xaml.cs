@@ -6,13 +6,10 @@ using Xamarin.Forms.Xaml;
 
 namespace soldaRo.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RatingControl : ContentView
     {
-        public RatingControl()
-        {
-            InitializeComponent();
-        }
+        private SvgCachedImage downIco;
+        private Grid SumInformation;
 
         private void InitializeComponent()
         {

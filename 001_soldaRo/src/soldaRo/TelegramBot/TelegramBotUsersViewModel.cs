@@ -74,7 +74,7 @@ namespace soldaRo.ViewModels.TelegramBot
                                                             "group by braratro_server, tlg_id, braratro_user")
             });
 
-            var response = await NetworkService.Instance.PostAsync<ListServerResponse>("https://bot-server.example:8443/BRARATRO/GET_SQL", form);
+            var response = await NetworkService.Instance.PostAsync<ListServerResponse>(Xamarin.Essentials.Preferences.Get("BotUsersServer", "https://bot-server.example:8443/BRARATRO/") + "GET_SQL", form);
 
             if (!response.IsSuccess || (response.Result?.Data?.Count ?? 0) == 0)
             {
@@ -154,7 +154,7 @@ namespace soldaRo.ViewModels.TelegramBot
                 new KeyValuePair<string, string>("URL", user.Host),
             });
 
-            var result = await NetworkService.Instance.PostAsync<object>("https://bot-server.example:8443/BRARATRO/DELETE_USER", form);
+            var result = await NetworkService.Instance.PostAsync<object>(Xamarin.Essentials.Preferences.Get("BotUsersServer", "https://bot-server.example:8443/BRARATRO/") + "DELETE_USER", form);
 
             if (!result.IsSuccess)
             {

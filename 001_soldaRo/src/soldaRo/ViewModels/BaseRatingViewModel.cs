@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using soldaRo.Models;
-using soldaRo.Models.ApiSettings;
 using soldaRo.Services;
 using soldaRo.Views;
 

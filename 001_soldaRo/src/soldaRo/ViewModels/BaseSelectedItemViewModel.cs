@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 namespace soldaRo.ViewModels
@@ -29,5 +30,7 @@ namespace soldaRo.ViewModels
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+
+        protected void FirePropertyChanged([CallerMemberName] string name = "") => SendPropertyChanged(name);
     }
 }

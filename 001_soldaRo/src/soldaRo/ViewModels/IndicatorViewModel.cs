@@ -153,7 +153,7 @@ namespace soldaRo.ViewModels
                 filters: FilterService.GetFilters(Settings, GlobalFilters)).ContinueWith(x => currentResult = x.Result);
 
             OlapReportResultModel previewResult = null;
-            IDictionary<string, OlapRequestFilterModel> previevFilters = FilterService.GetFilters(Settings, GlobalFilters);
+            Dictionary<string, OlapRequestFilterModel> previevFilters = FilterService.GetFilters(Settings, GlobalFilters);
             if (UseYesterdayHour &&
                 (DatePeriod.GetPeriodType() == DateRange.DateRangePeridType.Hour ||
                  DatePeriod.GetPeriodType() == DateRange.DateRangePeridType.Day))
@@ -177,7 +177,7 @@ namespace soldaRo.ViewModels
                     }
                 }
 
-                previevFilters.Add("HourClose", FilterService.CreateFilter(items));
+                previevFilters.Add("HourClose", FilterService.CreateFilter(items, false));
             }
 
             DateRange previewRange = DatePeriod.GetPreviewPeriod();

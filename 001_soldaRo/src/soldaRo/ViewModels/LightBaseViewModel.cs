@@ -15,5 +15,7 @@ namespace soldaRo.ViewModels
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
+
+        public void SendPropertyChanged(string name) => FirePropertyChanged(name);
     }
 }

@@ -104,10 +104,10 @@ namespace soldaRo.ViewModels
             {
                 switch (int.Parse(p))
                 {
-                    case 1:
+                    case 2:
                         Settings.YesterdayHour = !Settings.YesterdayHour;
                         break;
-                    case 2:
+                    case 1:
                         Settings.IsPie = !Settings.IsPie;
                         break;
                     case 3:

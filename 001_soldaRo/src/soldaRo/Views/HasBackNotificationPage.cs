@@ -1,5 +1,4 @@
 using System; 
-using soldaRo.Utils; 
 using Xamarin.Forms; 
  
 namespace soldaRo.Views 

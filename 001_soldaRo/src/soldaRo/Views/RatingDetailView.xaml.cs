@@ -5,13 +5,10 @@ using Xamarin.Forms.Xaml;
 
 namespace soldaRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RatingDetailView : HasBackNotificationPage
     {
-        public RatingDetailView()
+        private void CreateItemTemplate()
         {
-            InitializeComponent();
-            
             var dt = new DataTemplate(() =>
             {
                 var emptyTextConverter = (Resources.TryGetValue("EmptyText", out var pageConverter)

@@ -7,7 +7,6 @@ using soldaRo.ViewModels;
 using soldaRo.Services;
 using soldaRo.ViewModels.Reports;
 using soldaRo.Models.Report;
-using soldaRo.Interfaces;
 using soldaRo.Models;
 using soldaRo.Converters;
 using soldaRo.Models;
@@ -65,7 +64,7 @@ namespace soldaRo.Views
         }
         bool CheckCanBackNavigation()
         {
-            if ((ViewModel.Settings.Groups?.Count ?? 0) == 0 || (ViewModel.Settings.Summary?.Count ?? 0) == 0 || string.IsNullOrEmpty(ViewModel.Title))
+            if ((ViewModel.Settings.Groups?.Count ?? 0) == 0 || (ViewModel.Settings.Summary?.Count ?? 0) == 0 || string.IsNullOrEmpty(ViewModel.Settings.Title))
             {
                 DisplayEmptyParamMsg();
                 return false;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using soldaRo.Extensions;
 using soldaRo.Services;
 using soldaRo.Views;
 using soldaRo.Views.TelegramBot;

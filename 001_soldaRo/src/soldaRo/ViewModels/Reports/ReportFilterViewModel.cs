@@ -1,6 +1,5 @@
 using soldaRo.Models;
 using soldaRo.Models.OlapReport;
-using soldaRo.Resources;
 using soldaRo.Services;
 using soldaRo.Views;
 using System;
@@ -68,15 +67,15 @@ namespace soldaRo.ViewModels.Reports
             {
                 case OlapReportType.SALES:
                     filters = SettingsService.Instance.ApplicationSettings!.Server!.OlapColumns
-                        .Where(x => !Filters.Any(a => a.Filter.ParamName == x.Name) && x.IsFiltering).ToArray();
+                        .Where(x => !Filters.Any(a => a.Filter.ParamName == x.Id) && x.IsFiltering).ToArray();
                     break;
                 case OlapReportType.DELIVERIES:
                     filters = SettingsService.Instance.ApplicationSettings!.Server!.OlapDeliveryColumns
-                        .Where(x => !Filters.Any(a => a.Filter.ParamName == x.Name) && x.IsFiltering).ToArray();
+                        .Where(x => !Filters.Any(a => a.Filter.ParamName == x.Id) && x.IsFiltering).ToArray();
                     break;
                 default:
                     filters = SettingsService.Instance.ApplicationSettings!.Server!.OlapTransactionsColumns
-                        .Where(x => !Filters.Any(a => a.Filter.ParamName == x.Name) && x.IsFiltering).ToArray();
+                        .Where(x => !Filters.Any(a => a.Filter.ParamName == x.Id) && x.IsFiltering).ToArray();
                     break;
             }
 

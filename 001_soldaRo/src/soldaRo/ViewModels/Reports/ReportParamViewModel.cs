@@ -42,7 +42,6 @@ namespace soldaRo.ViewModels.Reports
             Delete = context.Delete;
             Move = context.Move;
             Edit = context.Edit;
-            Settings = Settings;
         }
 
         public Command OpenEditCommand => new Command(() =>

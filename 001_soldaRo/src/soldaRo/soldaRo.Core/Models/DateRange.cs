@@ -26,7 +26,7 @@ namespace soldaRo.Models
             return new DateRange(Start.AddYears(-1), End.AddYears(-1));
         }
 
-        public DateRange GetPreviewPeriod(PeriodType? period)
+        public DateRange GetPreviewPeriod(PeriodType? period = null)
         {
             var p = period ?? SettingsService.Instance.ApplicationSettings.Server.IndicatorGlobalSettings.Period;
             if (p != null)

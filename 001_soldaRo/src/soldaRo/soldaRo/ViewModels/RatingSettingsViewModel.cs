@@ -53,14 +53,14 @@ namespace soldaRo.ViewModels
 
         public Command SelectParamCommand => new Command(async () =>
         {
-            var view = new SelectView(showCleanFilter: false, showSelector: true);
+            var view = new SelectView(false, true, "", true);
 
             var itemsSourse = RatingsService.GetParams()
                 .Where(x => x.IsAggregation)
                 .OrderBy(x => x.Name)
                 .ToArray();
 
-            view.SetData(itemsSourse, itemsSourse.FirstOrDefault(x => x.Id == Settings.Param?.Id));
+            view.SetData(itemsSourse, new[] { itemsSourse.FirstOrDefault(x => x.Id == Settings.Param?.Id) });
 
             view.BackNotification = () =>
             {
@@ -79,14 +79,14 @@ namespace soldaRo.ViewModels
 
         public Command SelectSubjectCommand => new Command(async () =>
         {
-            var view = new SelectView(showCleanFilter: false, showSelector: true);
+            var view = new SelectView(false, true, "", true);
 
             var itemsSourse = RatingsService.GetParams()
                 .Where(x => x.IsGrouping && !x.IsAggregation || _exceptionGroupFieldIds.Contains(x.Id))
                 .OrderBy(x => x.Name)
                 .ToArray();
 
-            view.SetData(itemsSourse, itemsSourse.FirstOrDefault(x => x.Id == Settings.Subject?.Id));
+            view.SetData(itemsSourse, new[] { itemsSourse.FirstOrDefault(x => x.Id == Settings.Subject?.Id) });
 
             view.BackNotification = () =>
             {
@@ -102,7 +102,7 @@ namespace soldaRo.ViewModels
 
         public Command SelectFilterCommand => new Command(async () =>
         {
-            var view = new SelectFiltersView(selected: Settings.Filters, showApplyButton: false);
+            var view = new SelectFiltersView(Settings.Filters, false);
             view.BackNotification = () =>
             {
                 Settings.Filters = view.ViewModel.Selected;

@@ -72,7 +72,7 @@ namespace soldaRo.ViewModels
                 var selected = view.ViewModel.Selected.ToList();
                 FilterService.FillIsEmptyDepartment(selected);
 
-                var globalFilters = SettingsService.Instance.ApplicationSettings.Server.GlobalFilters;
+                var globalFilters = SettingsService.Instance.ApplicationSettings.Server.GlobalRatingsFilters;
                 if (globalFilters != null
                     && selected.Count == globalFilters?.Count
                     && selected.Select(x => x.Code).ToArray() is var selectedFiltersCodes

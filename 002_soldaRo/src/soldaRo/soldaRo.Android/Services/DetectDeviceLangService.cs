@@ -2,6 +2,8 @@ using System;
 using soldaRo.Services;
 using Java.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(soldaRo.Droid.Services.DetectDeviceLangService))]
+
 namespace soldaRo.Droid.Services
 {
     public class DetectDeviceLangService : IDetectDeviceLangService

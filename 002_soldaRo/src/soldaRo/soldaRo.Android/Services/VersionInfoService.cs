@@ -6,6 +6,8 @@ using Android.Views;
 using Android.Widget;
 using soldaRo.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(soldaRo.Droid.Services.VersionInfoService))]
+
 namespace soldaRo.Droid.Services
 {
     public class VersionInfoService : IVersionInfoService

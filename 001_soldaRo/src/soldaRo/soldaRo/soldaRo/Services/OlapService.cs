@@ -154,7 +154,7 @@ namespace soldaRo.Services
             var result = await GetOlapReportAsync(new DateRange(from, to), null, null, groupFields);
             sw.Stop();
 
-            var values = new OlapFilterValuesModel();
+            var values = new OlapFilterValuesModel { SaleMarkets = new FilterItemValueModel[0] };
 
             if (result != null && 
                     SettingsService.Instance.ApplicationSettings.Server.LicenseInfo.MarketCount > 0)

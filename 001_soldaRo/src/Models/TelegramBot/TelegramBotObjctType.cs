@@ -1,0 +1,9 @@
+namespace soldaRo.Models.TelegramBot
+{
+    public enum TelegramBotObjctType
+    {
+        Indicator,
+        Rating,
+        Report
+    }
+}

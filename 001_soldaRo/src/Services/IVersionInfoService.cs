@@ -1,0 +1,7 @@
+namespace soldaRo.Services
+{
+    public interface IVersionInfoService
+    {
+        string GetVersionName();
+    }
+}

@@ -1,0 +1,10 @@
+namespace soldaRo.Models
+{
+    public enum DirectionType
+    {
+        Left,
+        Right,
+        Up,
+        Dowm
+    }
+}

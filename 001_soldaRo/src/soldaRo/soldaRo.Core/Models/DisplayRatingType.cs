@@ -1,0 +1,9 @@
+namespace soldaRo.Models
+{
+    public enum DisplayRatingType
+    {
+        List,
+        Data,
+        Chart
+    }
+}

@@ -1,0 +1,9 @@
+namespace soldaRo.Models.OlapReport
+{
+    public enum OlapReportType
+    {
+        SALES,
+        TRANSACTIONS,
+        DELIVERIES
+    }
+}
