@@ -36,5 +36,23 @@ namespace soldaRo.Tests
                 Assert.Equal(0, Services.SettingsService.Instance.ApplicationSettings.Server.LicenseInfo.MarketCount);
             }
         }
+
+        [Fact]
+        public async Task TheMenuOpensEachSectionInsideTheFlyout()
+        {
+            using (var session = new AppSession())
+            {
+                await session.StartWithServerAsync();
+
+                Ui.OpenMenu("Ratings");
+                await session.WaitForPageAsync<RatingsView>();
+                Ui.OpenMenu("OLAP reports");
+                await session.WaitForPageAsync<ReportsView>();
+                Ui.OpenMenu("Indicators");
+                await session.WaitForPageAsync<IndicatorsView>();
+
+                Assert.False(((MainView)Application.Current.MainPage).IsPresented);
+            }
+        }
     }
 }
