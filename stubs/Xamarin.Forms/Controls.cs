@@ -412,8 +412,16 @@ namespace Xamarin.Forms
         public event EventHandler Tapped;
 
         // What a tap on the view does: runs Command (if it can execute) and raises Tapped with the view as sender.
+        // A disabled view (or one inside a disabled parent) takes no taps.
         public void SendTapped(View sender)
         {
+            for (Element e = sender; e != null; e = e.Parent)
+            {
+                if (e is VisualElement v && !v.IsEnabled)
+                {
+                    return;
+                }
+            }
             Cmd.Run(Command, CommandParameter);
             Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
         }

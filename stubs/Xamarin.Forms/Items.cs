@@ -404,6 +404,7 @@ namespace Xamarin.Forms
             _items.Clear();
             if (ItemsSource == null)
             {
+                UpdateEmptyView();
                 return;
             }
             _items.Watch(ItemsSource);
@@ -423,6 +424,16 @@ namespace Xamarin.Forms
                 {
                     _items.Add(child, ItemTemplate, DefaultView);
                 }
+            }
+            UpdateEmptyView();
+        }
+
+        // As in Xamarin.Forms, the EmptyView shows only while there are no items.
+        void UpdateEmptyView()
+        {
+            if (EmptyView is VisualElement empty)
+            {
+                empty.IsVisible = _items.Views.Count == 0;
             }
         }
 

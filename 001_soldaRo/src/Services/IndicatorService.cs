@@ -79,7 +79,7 @@ namespace soldaRo.Services
         public static ApplicationSettingsModel DeleteAll()
         {
             SettingsService.Instance.ApplicationSettings.Server.DeleteIndicatorManual = true;
-            SettingsService.Instance.ApplicationSettings.Server.IndicatorSettings = new IndicatorSettingsModel[] { };
+            SettingsService.Instance.ApplicationSettings.Server.IndicatorSettings = new List<IndicatorSettingsModel>();
 
             SettingsService.Instance.SaveCurrentSettings();
 

@@ -34,7 +34,10 @@ namespace soldaRo.Services
         {
             var key = _key;
             _key = null;
-            await SendGetRequestAsync<string>($"resto/api/logout?key={key}");
+            if (key != null)
+            {
+                await SendGetRequestAsync<string>($"resto/api/logout?key={key}");
+            }
         }
 
         public async Task<bool> CheckServerAsync() => (await SendGetRequestAsync<string>(ServerInfoUrl)).IsSuccess;

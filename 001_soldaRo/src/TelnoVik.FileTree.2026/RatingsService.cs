@@ -61,7 +61,7 @@ namespace soldaRo.Services
         public static ApplicationSettingsModel DeleteAll()
         {
             SettingsService.Instance.ApplicationSettings.Server.DeleteRatingsManual = true;
-            SettingsService.Instance.ApplicationSettings.Server.RatingSettings = new RatingSettingsModel[0];
+            SettingsService.Instance.ApplicationSettings.Server.RatingSettings = new List<RatingSettingsModel>();
             SettingsService.Instance.SaveCurrentSettings();
             return SettingsService.Instance.ApplicationSettings;
         }

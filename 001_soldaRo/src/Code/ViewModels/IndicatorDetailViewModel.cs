@@ -340,7 +340,7 @@ namespace soldaRo.ViewModels
                         case "Mounth":
                         {
                             var mounth = item["Mounth"].Split(' ');
-                            date = new DateTime(dateRange.Start.Year, int.Parse(mounth[0]), dateRange.Start.Day);
+                            date = new DateTime(dateRange.Start.Year, int.Parse(mounth[0]), 1);
                             break;
                         }
                         case "HourClose":

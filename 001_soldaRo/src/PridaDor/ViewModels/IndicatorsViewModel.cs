@@ -132,7 +132,7 @@ namespace soldaRo.ViewModels
 
                         foreach (var indicator in Indicators)
                         {
-                            indicator.GlobalFilters = globalFilters;
+                            indicator.LoadData();
                         }
                     };
                     await NavigationService.Instance.NavigateModalAsync(filterView);
@@ -394,7 +394,7 @@ namespace soldaRo.ViewModels
                     item.Order++;
                 }
 
-                _indicatorSettings.Add(view.ViewModel.Settings);
+                _indicatorSettings.Insert(0, view.ViewModel.Settings);
 
                 Indicators.Insert(0, CreateIndicator(view.ViewModel.Settings));
 

@@ -106,6 +106,14 @@ namespace soldaRo.Services
             {
                 LocalizationService.Instance.CurrentLang = settings.ApplicationSettings.LangCode;
                 settings.ApplicationSettings.Server.BgPath = null;
+                if (settings.PeriodType != null)
+                {
+                    var globalSettings = settings.ApplicationSettings.Server.IndicatorGlobalSettings ?? new IndicatorsGlobalSettingsModel();
+                    globalSettings.Period = settings.PeriodType;
+                    globalSettings.CustomPeriod = settings.CustomPeriod ?? globalSettings.CustomPeriod;
+                    settings.ApplicationSettings.Server.IndicatorGlobalSettings = globalSettings;
+                }
+
                 SettingsService.Instance.SaveServerSettings(settings.ApplicationSettings.Server);
                 SettingsService.Instance.SaveApplicationSettings(settings.ApplicationSettings);
                 SettingsService.Instance.ResetApplicationSettings();

@@ -57,7 +57,7 @@ namespace soldaRo.Services
         public static ApplicationSettingsModel DeleteAll()
         {
             SettingsService.Instance.ApplicationSettings.Server.DeleteReportsManual = true;
-            SettingsService.Instance.ApplicationSettings.Server.ReportSettings = new ReportSettingsModel[0];
+            SettingsService.Instance.ApplicationSettings.Server.ReportSettings = new List<ReportSettingsModel>();
             SettingsService.Instance.SaveCurrentSettings();
             return SettingsService.Instance.ApplicationSettings;
         }

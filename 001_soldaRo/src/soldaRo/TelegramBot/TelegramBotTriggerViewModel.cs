@@ -92,7 +92,8 @@ namespace soldaRo.ViewModels.TelegramBot
             {
                 var newTriggerViewModel =
                     new TelegramBotTriggerItemViewModel(JsonConvert.DeserializeObject<TelegramBotTrigger>(
-                        JsonConvert.SerializeObject(p.Trigger)));
+                        JsonConvert.SerializeObject(p.Trigger))) {Move = Move};
+                newTriggerViewModel.Trigger.Id = Guid.NewGuid();
                 newTriggerViewModel.Trigger.Order = Triggers.Count + 1;
                 Triggers.Add(newTriggerViewModel);
             });

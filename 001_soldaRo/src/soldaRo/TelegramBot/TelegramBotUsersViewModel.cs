@@ -83,7 +83,7 @@ namespace soldaRo.ViewModels.TelegramBot
             }
 
             var settings = SettingsService.Instance.ApplicationSettings.Server;
-            var curentServerHost = NetworkService.Instance.GetServerHost();
+            var curentServerHost = NetworkService.Instance.GetServerHost().TrimEnd('/');
 
             var servers = new List<TelegramBotServer>();
 

@@ -58,6 +58,7 @@ namespace soldaRo.ViewModels
                 {
                     ServerSettingsModel settings = JsonConvert.DeserializeObject<ServerSettingsModel>(JsonConvert.SerializeObject(CurrentSelectedSettings));
                     settings.Id = Guid.NewGuid();
+                    SettingsService.Instance.SaveServerSettings(settings);
 
                     Settings.Add(new ServerSettingsListItemViewModel(settings, false, OnCheckSettings));
                 }

@@ -10,6 +10,8 @@ namespace soldaRo.ViewModels
 {
     public class LoaderViewModel : BaseViewModel
     {
+        private static int _lastNumber;
+        private readonly int _number = System.Threading.Interlocked.Increment(ref _lastNumber);
         private readonly bool _toTB;
         private bool _loadContent = true;
         private string _currentStepText;
@@ -100,6 +102,11 @@ namespace soldaRo.ViewModels
                 await SettingsService.Instance.SyncDataWithServer();
             }
             IsLoading = false;
+            // A loader started meanwhile (by the bot's link or an import) leaves the navigation to the newest one.
+            if (_number != _lastNumber)
+            {
+                return;
+            }
             if (_toTB)
             {
                 NavigationService.Instance.NavigationWithClear(new TelegramBotView(true));

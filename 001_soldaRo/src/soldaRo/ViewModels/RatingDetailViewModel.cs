@@ -79,22 +79,24 @@ namespace soldaRo.ViewModels
         }
         public void UpdateList()
         {
-            Items = new List<RatingDetailListItemViewModel>();
+            var items = new List<RatingDetailListItemViewModel>();
             if(CurrentItems == null)
             {
+                Items = items;
                 FirePropertyChanged("Items");
                 return;
             }
             int countPositions = CurrentItems.Count > PreviewItems.Count ? CurrentItems.Count : PreviewItems.Count;
             for (int i = 0; i < countPositions; i++)
             {
-                Items.Add(new RatingDetailListItemViewModel
+                items.Add(new RatingDetailListItemViewModel
                 {
                     Order = i + 1,
                     Current = CurrentItems.ElementAtOrDefault(i),
                     Preview = PreviewItems.ElementAtOrDefault(i)
                 });
             }
+            Items = items;
             FirePropertyChanged("Items");
         }
         public void OpenChart()

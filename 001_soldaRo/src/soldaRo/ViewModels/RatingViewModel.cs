@@ -250,7 +250,7 @@ namespace soldaRo.ViewModels
             }
 
             IList<IList<RatingDetailItemModel>> list =
-             await RatingsService.GetRatingDataAsync(Settings, CurrentPeriod, GlobalFilters);
+             await RatingsService.GetRatingDataAsync(Settings, DatePeriod, GlobalFilters);
 
             _currentItems = list[0];
             _previewItems = list[1];

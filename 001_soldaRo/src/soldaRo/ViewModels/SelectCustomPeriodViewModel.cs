@@ -60,7 +60,7 @@ namespace soldaRo.ViewModels
                 DateRange = dateRange.Value;
                 return;
             }
-            DateRange = new DateRange(DateTime.Now.Date.AddDays(1), DateTime.Now.Date);
+            DateRange = new DateRange(DateTime.Now.Date.AddDays(-1), DateTime.Now.Date);
         }
     }
 }

@@ -43,8 +43,6 @@ namespace soldaRo.Views
 
         protected override bool OnBackButtonPressed()
         {
-            base.OnBackButtonPressed();
-
             var canGoBack = CheckCanBackNavigation();
             if (!canGoBack)
                 return true;

@@ -168,6 +168,13 @@ namespace soldaRo.ViewModels.TelegramBot
                 selectView.BackNotification = () =>
                 {
                     var settings = TelegramBotService.GetSettings();
+                    if (!CanChangeEnabled)
+                    {
+                        _schedules = SaveGlobalSchedules(settings, selectView.GetViewModel<string>().SelectedItems);
+                        TelegramBotService.SaveSettings(settings);
+                        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Schedule)));
+                        return;
+                    }
                     var objectSettings = GetCurrentSettings(settings);
                     if (objectSettings == null)
                     {
@@ -216,6 +223,15 @@ namespace soldaRo.ViewModels.TelegramBot
                 TelegramBotObjctType.Indicator => settings.Indicators.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
                 TelegramBotObjctType.Rating => settings.Ratings.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
                 _ => settings.Reports.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
+            };
+        }
+        private IList<string> SaveGlobalSchedules(TelegramBotSettings settings, IList<string> schedules)
+        {
+            return Type switch
+            {
+                TelegramBotObjctType.Indicator => settings.IndicatorSchedules = schedules,
+                TelegramBotObjctType.Rating => settings.RatingSchedules = schedules,
+                _ => settings.ReportSchedules = schedules,
             };
         }
         private IList<TelegramBotObjectSettings> GetCurrentListSettings(TelegramBotSettings settings)

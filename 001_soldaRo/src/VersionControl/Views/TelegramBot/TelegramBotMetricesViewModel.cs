@@ -128,7 +128,7 @@ namespace soldaRo.ViewModels.TelegramBot
                 reportSettings = ReportService.CreateDemoReports();
                 isCreated = true;
             }
-            if (isCreated)
+            if (isCreated || TelegramBotService.GetSettings() == null)
             {
                 TelegramBotService.InitDefault();
             }
@@ -190,16 +190,19 @@ namespace soldaRo.ViewModels.TelegramBot
             };
             timerGroup.Add(new TelegramBotMetricGroupItemViewModel(settings.IndicatorSchedules, new TelegramBotTrigger[0])
             {
+                Type = TelegramBotObjctType.Indicator,
                 Name = LocalizationService.Instance.GetLocalization("tabBarIndicatorsName"),
                 CanChangeEnabled = false,
             });
             timerGroup.Add(new TelegramBotMetricGroupItemViewModel(settings.RatingSchedules, new TelegramBotTrigger[0])
             {
+                Type = TelegramBotObjctType.Rating,
                 Name = LocalizationService.Instance.GetLocalization("tabBarRatingsName"),
                 CanChangeEnabled = false,
             });
             timerGroup.Add(new TelegramBotMetricGroupItemViewModel(settings.ReportSchedules, new TelegramBotTrigger[0])
             {
+                Type = TelegramBotObjctType.Report,
                 Name = LocalizationService.Instance.GetLocalization("wordOlapReport"),
                 CanChangeEnabled = false,
             });

@@ -56,7 +56,7 @@ namespace soldaRo.Models
                 {
                     case Models.PeriodType.CurrentMonth:
                     case Models.PeriodType.LastMonth:
-                        return new DateRange(End.AddDays(1), End.AddMonths(1));
+                        return new DateRange(End.AddDays(1), End.AddDays(1).AddMonths(1).AddDays(-1));
                     case Models.PeriodType.CurrentWeek:
                     case Models.PeriodType.LastWeek:
                         return new DateRange(End.AddDays(1), End.AddDays(7));

@@ -85,7 +85,7 @@ namespace soldaRo.ViewModels
 
                 FilterService.SaveRatingsGlobalFilters(selected);
                 foreach (var rating in Ratings)
-                    rating.GlobalFilters = selected;
+                    rating.LoadData();
             };
 
             await NavigationService.Instance.NavigateModalAsync(view);
@@ -291,7 +291,10 @@ namespace soldaRo.ViewModels
         protected override void OnChangePeriod()
         {
             foreach (var rating in Ratings)
+            {
                 rating.DatePeriod = CurrentPeriod;
+                rating.LoadData();
+            }
         }
 
         protected override DisplayRatingType GetDisplayType()
