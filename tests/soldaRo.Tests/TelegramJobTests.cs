@@ -43,7 +43,7 @@ namespace soldaRo.Tests
                 hub = await session.WaitForPageAsync<TelegramBotView>();
                 Assert.Contains("Telegram Bot licence is active", Example.Phone.Describe(hub));
                 Ui.Tap(hub, "Update bot data");
-                var sync = await SyncedAsync(session, 1);
+                var sync = await SyncedAsync(session);
 
                 Assert.Equal("123", (string)sync["telegramId"]);
                 Assert.Equal($"http://127.0.0.1:{session.Iiko.Port}", (string)sync["host"]);
@@ -140,7 +140,7 @@ namespace soldaRo.Tests
 
                 Application.Current.MainPage.SendBackButtonPressed();
                 Ui.Tap(await session.WaitForPageAsync<TelegramBotView>(), "Update bot data");
-                var sync = await SyncedAsync(session, 1);
+                var sync = await SyncedAsync(session);
                 Assert.DoesNotContain(sync["indicators"], i => (string)i["nameOfIndicator"] == "Orders");
                 var revenue = sync["indicators"].Single(i => (string)i["nameOfIndicator"] == "Revenue");
                 Assert.Equal("09:00;18:30", (string)revenue["fireTimes"]);
@@ -157,13 +157,14 @@ namespace soldaRo.Tests
             }
         }
 
-        // J26 rules: a copied trigger gets its own id and moves; deleting renumbers the order that is saved.
+        // J26 rules, unlicensed on a phone that has its ratings and reports: the page sets up the bot settings itself;
+        // a copied trigger gets its own id and moves; deleting renumbers the order that is saved.
         [Fact]
         public async Task TriggerListCopiesMovesAndDeletesInOrder()
         {
             using (var session = new AppSession())
             {
-                var hub = await OpenHubAsync(session, "123");
+                var hub = await OpenHubAsync(session, "123", ratingsAndReportsSeen: true);
                 Ui.Tap(hub, "Notifications");
                 var page = await session.WaitForPageAsync<TelegramBotMetricesView>();
                 Swipe(page, Metric(page, "Guests"), m => m.TriggersEditCommand);
@@ -211,9 +212,16 @@ namespace soldaRo.Tests
             }
         }
 
-        private static async Task<TelegramBotView> OpenHubAsync(AppSession session, string telegramId)
+        private static async Task<TelegramBotView> OpenHubAsync(AppSession session, string telegramId, bool ratingsAndReportsSeen = false)
         {
             await session.StartWithServerAsync();
+            if (ratingsAndReportsSeen)
+            {
+                Ui.OpenMenu("Ratings");
+                await session.WaitForPageAsync<RatingsView>();
+                Ui.OpenMenu("OLAP reports");
+                await session.WaitForPageAsync<ReportsView>();
+            }
             session.Phone.Start("soldaro://telegram?id=" + telegramId);
             return await session.WaitForPageAsync<TelegramBotView>();
         }
@@ -227,10 +235,10 @@ namespace soldaRo.Tests
             return await session.WaitForPageAsync<TelegramBotView>();
         }
 
-        private static async Task<JObject> SyncedAsync(AppSession session, int count)
+        private static async Task<JObject> SyncedAsync(AppSession session)
         {
-            await Ui.UntilAsync(() => session.Bot.SavedRequests.Count >= count && !((BaseViewModel)AppSession.Shown.BindingContext).IsLoading);
-            return JObject.Parse(session.Bot.SavedRequests[count - 1]);
+            await Ui.UntilAsync(() => session.Bot.SavedRequests.Count > 0 && !((BaseViewModel)AppSession.Shown.BindingContext).IsLoading);
+            return JObject.Parse(session.Bot.SavedRequests.Single());
         }
 
         private static string HostOf(AppSession session) => $"http://127.0.0.1:{session.Iiko.Port}";

@@ -14,6 +14,11 @@ namespace soldaRo.Droid
         {
             base.OnCreate(savedInstanceState);
             Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            if (Intent?.Data?.Scheme == "soldaro")
+            {
+                TelegramBotService.SetTelegramId(Intent.Data.GetQueryParameter("id"));
+            }
+
             LoadApplication(new App());
             OpenIntent(Intent);
         }
@@ -28,7 +33,6 @@ namespace soldaRo.Droid
 
             if (intent.Data.Scheme == "soldaro")
             {
-                TelegramBotService.SetTelegramId(intent.Data.GetQueryParameter("id"));
                 NavigationService.Instance.NavigationWithClear(new LoaderView(true));
                 return;
             }
