@@ -120,7 +120,35 @@ namespace Xamarin.Forms
             }
         }
 
-        internal virtual ResourceDictionary OwnResources => null;
+        ResourceDictionary _resources;
+
+        // The element's own resources (VisualElement and Application show them as Resources): made on first use;
+        // a change to the dictionary or a new one refreshes the resources of the tree below.
+        internal ResourceDictionary OwnResources => _resources;
+
+        internal ResourceDictionary GetResources()
+        {
+            if (_resources == null)
+            {
+                _resources = new ResourceDictionary();
+                _resources.Changed += RefreshResources;
+            }
+            return _resources;
+        }
+
+        internal void SetResources(ResourceDictionary value)
+        {
+            if (_resources != null)
+            {
+                _resources.Changed -= RefreshResources;
+            }
+            _resources = value;
+            if (value != null)
+            {
+                value.Changed += RefreshResources;
+            }
+            RefreshResources();
+        }
 
         internal bool TryFindResource(string key, out object value)
         {
@@ -187,7 +215,6 @@ namespace Xamarin.Forms
                 ((Style)n)?.Apply(b, StyleLayer);
             });
 
-        ResourceDictionary _resources;
         Style _implicitStyle;
         IList<TriggerBase> _triggers;
 
@@ -253,32 +280,13 @@ namespace Xamarin.Forms
 
         public ResourceDictionary Resources
         {
-            get
-            {
-                if (_resources == null)
-                {
-                    _resources = new ResourceDictionary();
-                    _resources.Changed += RefreshResources;
-                }
-                return _resources;
-            }
+            get => GetResources();
             set
             {
-                if (_resources != null)
-                {
-                    _resources.Changed -= RefreshResources;
-                }
-                _resources = value;
-                if (value != null)
-                {
-                    value.Changed += RefreshResources;
-                }
-                RefreshResources();
+                SetResources(value);
                 OnPropertyChanged();
             }
         }
-
-        internal override ResourceDictionary OwnResources => _resources;
 
         public IList<TriggerBase> Triggers => _triggers ?? (_triggers = new OwnedList<TriggerBase>(t => t.Attach(this), t => t.Detach(this)));
 

@@ -11,7 +11,6 @@ namespace Xamarin.Forms
     {
         readonly List<Page> _modalStack = new List<Page>();
         Page _mainPage;
-        ResourceDictionary _resources;
 
         public Application()
         {
@@ -60,32 +59,13 @@ namespace Xamarin.Forms
 
         public ResourceDictionary Resources
         {
-            get
-            {
-                if (_resources == null)
-                {
-                    _resources = new ResourceDictionary();
-                    _resources.Changed += RefreshResources;
-                }
-                return _resources;
-            }
+            get => GetResources();
             set
             {
-                if (_resources != null)
-                {
-                    _resources.Changed -= RefreshResources;
-                }
-                _resources = value;
-                if (value != null)
-                {
-                    value.Changed += RefreshResources;
-                }
-                RefreshResources();
+                SetResources(value);
                 OnPropertyChanged();
             }
         }
-
-        internal override ResourceDictionary OwnResources => _resources;
 
         internal IReadOnlyList<Page> ModalStack => _modalStack;
 
