@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using FFImageLoading.Svg.Forms;
 using Newtonsoft.Json.Linq;
 using soldaRo.Controls;
 using soldaRo.Models;
@@ -59,7 +58,7 @@ namespace soldaRo.Tests
                 Ui.Text(page, "Yesterday");
                 Assert.Equal(N(Revenue(1)), Shown(Tile(page, "Revenue"))[1]);
 
-                Ui.Tap(Icon(page, "angle-left"));
+                Ui.TapIcon(page, "angle-left");
                 await LoadedAsync(page);
                 Assert.Equal(new[] { D(-2), N(Revenue(2)), N(Revenue(3)) }, new[] { vm.CurrentPeriodText }.Concat(Shown(Tile(page, "Revenue")).Skip(1)));
 
@@ -165,7 +164,7 @@ namespace soldaRo.Tests
                 Assert.Equal(14, vm.Indicators.Count);
 
                 session.Phone.AnswerActionSheet = a => "Edit";
-                Ui.Tap(Icon(Tile(page, "Harbour sales"), "dots"));
+                Ui.TapIcon(Tile(page, "Harbour sales"), "dots");
                 editor = await session.WaitForPageAsync<IndicatorSettingsView>();
                 Ui.All<Entry>(editor).First().Text = "Harbour";
                 editor.SendBackButtonPressed();
@@ -185,19 +184,19 @@ namespace soldaRo.Tests
                 Func<string[]> saved = () => IndicatorService.GetIndicatorSettings().Select(s => s.Title).Take(5).ToArray();
 
                 session.Phone.AnswerActionSheet = a => "Copy";
-                Ui.Tap(Icon(Tile(page, "Revenue"), "dots"));
+                Ui.TapIcon(Tile(page, "Revenue"), "dots");
                 Assert.Equal(new[] { "Orders", "Guests", "Revenue", "Revenue", "Average check" }, saved());
 
                 session.Phone.AnswerActionSheet = a => "Move";
                 var orders = Tile(page, "Orders");
-                Ui.Tap(Icon(orders, "dots"));
-                Ui.Tap(Icon(orders, "angle-right"));
+                Ui.TapIcon(orders, "dots");
+                Ui.TapIcon(orders, "angle-right");
                 Ui.Tap(orders, "OK");
                 Assert.Equal(new[] { "Guests", "Orders" }, vm.Indicators.Take(2).Select(i => i.Title));
                 Assert.Equal(new[] { "Guests", "Orders", "Revenue", "Revenue", "Average check" }, saved());
 
                 session.Phone.AnswerActionSheet = a => "Delete";
-                Ui.Tap(Icon(Tile(page, "Guests"), "dots"));
+                Ui.TapIcon(Tile(page, "Guests"), "dots");
                 Assert.Equal(new[] { "Orders", "Revenue", "Revenue", "Average check", "Markup, %" }, saved());
                 Assert.Equal(Enumerable.Range(1, 13), IndicatorService.GetIndicatorSettings().Select(s => s.Order));
                 Assert.DoesNotContain(vm.Indicators, i => i.Title == "Guests");
@@ -299,9 +298,6 @@ namespace soldaRo.Tests
 
         private static IndicatorControl Tile(Page page, string title) =>
             Ui.All<IndicatorControl>(page).First(t => ((IndicatorViewModel)t.BindingContext).Title == title);
-
-        private static View Icon(Element root, string name) =>
-            Ui.All<SvgCachedImage>(root).First(i => i.Source?.ToString().EndsWith(name + ".svg") == true);
 
         private static IList<View> Tappables(Element root) =>
             Ui.All<View>(root).Where(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).ToList();

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using FFImageLoading.Svg.Forms;
 using IikoServer;
 using Newtonsoft.Json.Linq;
 using soldaRo.Controls;
@@ -33,7 +32,7 @@ namespace soldaRo.Tests
                 Assert.Equal(Sum("Revenue by waiter", current, preview), OpenSum(page, "Revenue by waiter"));
                 Assert.Equal(new[] { current.Percent / 100, preview.Percent / 100 }, Ui.All<ProgressBar>(Control(page, "Revenue by waiter")).Select(p => p.Progress));
 
-                Ui.Tap(Icon(page, "angle-left"));
+                Ui.TapIcon(page, "angle-left");
                 await LoadedAsync(vm);
 
                 Assert.Equal(DateTime.Today.AddDays(-1).ToShortDateString(), vm.CurrentPeriodText);
@@ -160,7 +159,7 @@ namespace soldaRo.Tests
 
                 await ActionAsync(session, page, titles[1], "Move");
                 var control = Control(page, titles[1]);
-                Ui.Tap(Icon(control, "arrow-up"));
+                Ui.TapIcon(control, "arrow-up");
                 Ui.Tap(Control(page, titles[1]), "OK");
                 Assert.Equal(new[] { titles[0], titles[1], titles[0] }, vm.Ratings.Take(3).Select(r => r.Title));
 
@@ -223,7 +222,7 @@ namespace soldaRo.Tests
 
                 // the detail's own arrows reload the rows for the day before
                 var dvm = (RatingDetailViewModel)detail.BindingContext;
-                Ui.Tap(Icon(detail, "angle-left"));
+                Ui.TapIcon(detail, "angle-left");
                 await Ui.UntilAsync(() => !dvm.IsLoading && Rows(detail).Count == Expected(1, Waiter).Count);
                 Assert.StartsWith($"1|{preview[0].Name}|{preview[0].Percent:N2}%", Rows(detail)[0]);
             }
@@ -281,7 +280,7 @@ namespace soldaRo.Tests
             var control = Control(page, title);
             if (!((RatingViewModel)control.BindingContext).IsOpenSum)
             {
-                Ui.Tap(Icon(control, "angle-down"));
+                Ui.TapIcon(control, "angle-down");
             }
             return string.Join("|", Ui.All<Label>(control).Where(Ui.IsShown).Select(l => l.Text));
         }
@@ -295,7 +294,7 @@ namespace soldaRo.Tests
         {
             session.Phone.AnswerActionSheet = a => action;
             var control = Ui.All<RatingControl>(page).Last(c => ((RatingViewModel)c.BindingContext).Title == title);
-            Ui.Tap(Icon(control, "dots"));
+            Ui.TapIcon(control, "dots");
             await Ui.UntilAsync(() => session.Phone.Events.Any(e => e.StartsWith("ACTION SHEET") && e.EndsWith("-> " + action)));
             session.Phone.Events.Clear();
             await session.Phone.SettleAsync(300, 10000);
@@ -326,12 +325,6 @@ namespace soldaRo.Tests
         {
             return Ui.All<ListView>(detail).First().ItemViews
                 .Select(cell => string.Join("|", Ui.All<Label>(cell).Where(Ui.IsShown).Select(l => l.Text))).ToList();
-        }
-
-        // The tappable grid holding the named SVG icon.
-        private static View Icon(Element root, string svg)
-        {
-            return Ui.All<Grid>(root).First(g => g.GestureRecognizers.Count > 0 && g.Children.OfType<SvgCachedImage>().Any(i => i.Source?.ToString().EndsWith($".{svg}.svg") == true));
         }
 
         private static IList<Switch> Switches(Page page) => Ui.All<Switch>(page).ToList();

@@ -51,7 +51,7 @@ namespace soldaRo.Tests
         {
             using (var session = await OpenReportsAsync())
             {
-                TapIcon(AppSession.Shown, "plus");
+                Ui.TapIcon(AppSession.Shown, "plus");
                 var page = await session.WaitForPageAsync<ReportSettingsView>();
                 Ui.Text(page, "New report");
                 Ui.All<Entry>(page).Single().Text = "Couriers";
@@ -67,12 +67,12 @@ namespace soldaRo.Tests
                 Assert.Equal(new[] { "Delivery fee", "Mineral water", "Quattro formaggi" }, Choices(values)); // today's delivery (sales.json)
                 Ui.Tap(values.ActionButtons.Children.First()); // include -> exclude
                 Pick(values, "Mineral water");
-                TapIcon(values, "back");
+                Ui.TapIcon(values, "back");
                 var filters = await session.WaitForPageAsync<ReportSelectFiltersView>();
                 Ui.Text(filters, "Mineral water");
-                TapIcon(filters, "back");
+                Ui.TapIcon(filters, "back");
                 Ui.Text(await session.WaitForPageAsync<ReportSettingsView>(), "Deleted dishes, Deleted orders, Storno, Dish");
-                TapIcon(page, "back");
+                Ui.TapIcon(page, "back");
 
                 Assert.Equal("Couriers", Titles(await session.WaitForPageAsync<ReportsView>()).Last());
                 var saved = ReportService.GetSettings().Last();
@@ -97,7 +97,7 @@ namespace soldaRo.Tests
                 var list = AppSession.Shown;
                 var expected = Titles(list);
                 session.Phone.AnswerActionSheet = a => a.Buttons.Single(b => b == answer);
-                TapIcon(Report(list, "Dish sales"), "dots");
+                Ui.TapIcon(Report(list, "Dish sales"), "dots");
                 switch (answer)
                 {
                     case "Copy":
@@ -107,7 +107,7 @@ namespace soldaRo.Tests
                         expected.RemoveAt(4);
                         break;
                     case "Move":
-                        TapIcon(Report(list, "Dish sales"), "arrow-up");
+                        Ui.TapIcon(Report(list, "Dish sales"), "arrow-up");
                         Ui.Tap(Report(list, "Dish sales"), "OK");
                         expected.Reverse(3, 2);
                         break;
@@ -115,7 +115,7 @@ namespace soldaRo.Tests
                         var page = await session.WaitForPageAsync<ReportSettingsView>();
                         Ui.Text(page, "Edit report");
                         Ui.All<Entry>(page).Single().Text = "Dishes";
-                        TapIcon(page, "back");
+                        Ui.TapIcon(page, "back");
                         await session.WaitForPageAsync<ReportsView>();
                         expected[4] = "Dishes";
                         break;
@@ -138,7 +138,7 @@ namespace soldaRo.Tests
             using (var session = await OpenReportsAsync())
             {
                 var list = AppSession.Shown;
-                TapIcon(list, "plus");
+                Ui.TapIcon(list, "plus");
                 var page = await session.WaitForPageAsync<ReportSettingsView>();
                 var columns = SettingsService.Instance.ApplicationSettings.Server.OlapColumns;
                 page.ViewModel.Settings.Groups.Add(new ReportFieldWrapper { Id = Guid.NewGuid(), Order = 1, Field = columns.First(c => c.Id == "DishName") });
@@ -151,7 +151,7 @@ namespace soldaRo.Tests
                 }
                 else
                 {
-                    TapIcon(page, "back");
+                    Ui.TapIcon(page, "back");
                 }
                 await session.Phone.SettleAsync(300);
 
@@ -176,12 +176,12 @@ namespace soldaRo.Tests
                 Assert.Empty(Titles(list));
                 Ui.Text(list, "Tap + to add a field");
 
-                TapIcon(list, "plus");
+                Ui.TapIcon(list, "plus");
                 var page = await session.WaitForPageAsync<ReportSettingsView>();
                 Ui.All<Entry>(page).Single().Text = "Mine";
                 await AddFieldsAsync(session, page, "1", "Dish");
                 await AddFieldsAsync(session, page, "0", "Orders");
-                TapIcon(page, "back");
+                Ui.TapIcon(page, "back");
                 await session.WaitForPageAsync<ReportsView>();
                 Assert.Equal(new[] { "Mine" }, Titles(list));
                 Assert.Equal("Mine", ReportService.GetSettings().Single().Title);
@@ -194,7 +194,7 @@ namespace soldaRo.Tests
             using (var session = await OpenReportsAsync())
             {
                 var list = AppSession.Shown;
-                TapIcon(list, "angle-left"); // the list one day back: the table opens on that day
+                Ui.TapIcon(list, "angle-left"); // the list one day back: the table opens on that day
                 Ui.Tap(list, "Dish sales");
                 var detail = await session.WaitForPageAsync<ReportDetailView>();
                 var grid = Ui.All<SfDataGrid>(detail).Single();
@@ -204,7 +204,7 @@ namespace soldaRo.Tests
                 Ui.Text(detail, DateTime.Today.AddDays(-1).ToShortDateString());
                 Assert.Equal(DishSales(1), Rows(grid));
 
-                TapIcon(detail, "angle-right");
+                Ui.TapIcon(detail, "angle-right");
                 await session.WaitForPageAsync<ReportDetailView>();
                 Ui.Text(detail, DateTime.Today.ToShortDateString());
                 Assert.Equal(DishSales(0), Rows(grid));
@@ -246,13 +246,13 @@ namespace soldaRo.Tests
             {
                 Ui.Tap(AppSession.Shown, "Dish sales");
                 var detail = await session.WaitForPageAsync<ReportDetailView>();
-                TapIcon(detail, "filter");
+                Ui.TapIcon(detail, "filter");
                 var values = await FilterValuesAsync(session, await session.WaitForPageAsync<ReportSelectFiltersView>(), "Dish group");
                 Assert.Equal(DishSales(0).Select(r => r.Split('|')[0]).Distinct(), Choices(values));
                 Ui.Tap(values.ActionButtons.Children.First()); // include -> exclude
                 Pick(values, "Kitchen");
-                TapIcon(values, "back");
-                TapIcon(await session.WaitForPageAsync<ReportSelectFiltersView>(), "back");
+                Ui.TapIcon(values, "back");
+                Ui.TapIcon(await session.WaitForPageAsync<ReportSelectFiltersView>(), "back");
                 await session.WaitForPageAsync<ReportDetailView>();
 
                 Assert.Equal(DishSales(0).Where(r => !r.StartsWith("Kitchen|")), Rows(Ui.All<SfDataGrid>(detail).Single()));
@@ -284,10 +284,6 @@ namespace soldaRo.Tests
 
         private static ReportControl Report(Page list, string title) => Ui.All<ReportControl>(list).First(c => Ui.All<Label>(c).First().Text == title);
 
-        // Taps the SVG icon of that name (back, plus, dots, filter, settings, angle-left, ...) as a finger does.
-        private static void TapIcon(Element root, string icon) =>
-            Ui.Tap(Ui.All<FFImageLoading.Svg.Forms.SvgCachedImage>(root).First(i => Ui.IsShown(i) && i.Source?.ToString() == $"resource://soldaRo.Resources.Svg.{icon}.svg"));
-
         private static List<string> Choices(Page select) => Ui.All<ListView>(select).Single().ItemViews.OfType<SwitchCell>().Select(c => c.Text).ToList();
 
         private static void Pick(Page select, string text)
@@ -303,18 +299,18 @@ namespace soldaRo.Tests
             var page = await session.WaitForPageAsync<ReportParamsView>();
             foreach (var field in fields)
             {
-                TapIcon(page, "plus");
+                Ui.TapIcon(page, "plus");
                 Pick(await session.WaitForPageAsync<SelectView>(), field);
                 await session.WaitForPageAsync<ReportParamsView>();
             }
-            TapIcon(page, "back");
+            Ui.TapIcon(page, "back");
             await session.WaitForPageAsync<ReportSettingsView>();
         }
 
         // "+" on the filter page, a field, and the page of its values that the server gave.
         private static async Task<SelectView> FilterValuesAsync(AppSession session, Page filters, string field)
         {
-            TapIcon(filters, "plus");
+            Ui.TapIcon(filters, "plus");
             Pick(await session.WaitForPageAsync<SelectView>(), field);
             await Ui.UntilAsync(() => AppSession.Shown.BindingContext is SelectViewModel<FilterItemValueModel>);
             return (SelectView)AppSession.Shown;
@@ -323,7 +319,7 @@ namespace soldaRo.Tests
         private static async Task MenuAsync(AppSession session, Page detail, string answer)
         {
             session.Phone.AnswerActionSheet = a => a.Buttons.Single(b => b == answer);
-            TapIcon(detail, "settings");
+            Ui.TapIcon(detail, "settings");
             await session.Phone.SettleAsync(300);
         }
 
