@@ -66,14 +66,14 @@ namespace soldaRo.Tests
                 var custom = await session.WaitForPageAsync<SelectCustomPeriodView>();
                 var pickers = Ui.All<DatePicker>(custom).ToList();
                 Assert.True(pickers[0].Date <= pickers[1].Date, "the default custom range is inverted");
-                pickers[0].Date = Today.AddDays(-2);
+                pickers[0].Date = Today.AddDays(-1);
                 pickers[1].Date = Today;
                 Ui.Tap(custom, "APPLY");
                 await session.WaitForPageAsync<IndicatorsView>();
                 await LoadedAsync(page);
-                Assert.Equal(D(-2) + " - " + D(0), vm.CurrentPeriodText);
-                Assert.Equal(N(Revenue(0, 2)), Shown(Tile(page, "Revenue"))[1]);
-                Assert.Equal(N(Revenue(3, 5)), Shown(Tile(page, "Revenue"))[2]);
+                Assert.Equal(D(-1) + " - " + D(0), vm.CurrentPeriodText);
+                Assert.Equal(N(Revenue(0, 1)), Shown(Tile(page, "Revenue"))[1]);
+                Assert.Equal(N(Revenue(2, 3)), Shown(Tile(page, "Revenue"))[2]);
             }
         }
 

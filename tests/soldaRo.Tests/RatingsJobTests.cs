@@ -84,7 +84,7 @@ namespace soldaRo.Tests
             }
         }
 
-        // missing.md 9.7: each label of the display settings toggles the setting it names, and only that one.
+        // Each label of the display settings toggles the setting it names, and only that one.
         [Theory]
         [InlineData("Up to current hour", 0)]
         [InlineData("Pie chart", 1)]
@@ -142,6 +142,11 @@ namespace soldaRo.Tests
                 Assert.Equal(("Central waiters", "OrderWaiter.Name", "DishSumInt"), (saved.Title, saved.Subject.Id, saved.Param.Id));
                 Assert.Contains(session.Iiko.Received, r => r.Contains("\"groupByColFields\":[\"OrderWaiter.Name\"]") && r.Contains("\"aggregateFields\":[\"DishSumInt\"]")
                     && r.Contains("\"Department\":{\"filterType\":\"IncludeValues\",\"values\":[\"Central\"]"));
+
+                Ui.OpenMenu("Ratings");
+                var reopened = await session.WaitForPageAsync<RatingsView>();
+                Assert.NotSame(page, reopened);
+                Assert.Equal("Central waiters", ((RatingsViewModel)reopened.BindingContext).Ratings[0].Title);
             }
         }
 

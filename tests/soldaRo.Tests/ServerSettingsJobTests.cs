@@ -58,7 +58,7 @@ namespace soldaRo.Tests
                 Assert.Equal(("Second", 5, 3, true), (server.Name, server.DayCount, server.CloseHour, server.RoundToCell));
                 Assert.Contains(session.Iiko.Received, r => r.StartsWith("GET /resto/api/v2/reports/olap/columns"));
                 list = await OpenServerListAsync(session);
-                Assert.StartsWith("Local, Second*, Local", Rows(list));
+                Assert.Equal("Local, Second*, Local, DEMO", Rows(list));
             }
         }
 
@@ -181,6 +181,8 @@ namespace soldaRo.Tests
                 Assert.Equal(new[] { "DEMO", "Old first", "Old second" }, SettingsService.Instance.GetListServerSettings().Select(s => s.Name));
                 Assert.True(Ui.IsShown(Ui.Text(page, "Last week")));
                 Assert.True(Ui.IsShown(Ui.Text(page, "Old revenue")) && Ui.IsShown(Ui.Text(page, "Old guests")));
+                var tile = Ui.All<Label>(Ui.All<soldaRo.Controls.IndicatorControl>(page).First()).Select(l => l.TextColor).ToList();
+                Assert.True(tile.Contains(Color.FromHex("#866EFF")) && tile.Contains(Color.FromHex("#EF9DAC")), "the imported colours are not on the tile");
                 Assert.Equal("Department:Centre", string.Join(";", server.IndicatorSettings[0].Filters.Select(f => f.ParamName + ":" + f.Values.Single().Code)));
                 var rating = server.RatingSettings.Single();
                 Assert.Equal(("Old dishes", "DishDiscountSumInt", "DishName"), (rating.Title, rating.Param.Id, rating.Subject.Id));

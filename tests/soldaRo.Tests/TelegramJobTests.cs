@@ -198,7 +198,7 @@ namespace soldaRo.Tests
                 Guid Id(string title) => indicators.Single(i => i.Title == title).Id;
                 var revenue = settings.Indicators.Single(s => s.LinkObjectId == Id("Revenue"));
                 revenue.Schedules = new[] { "10:00" };
-                revenue.Triggers = new[] { Trigger("1500,5"), Trigger("10%") };
+                revenue.Triggers = new[] { Trigger("1500,5"), Trigger("10,5%") };
                 settings.Indicators.Single(s => s.LinkObjectId == Id("Markup, %")).Triggers = new[] { Trigger("25"), Trigger("0.3") };
                 TelegramBotService.SaveSettings(settings);
 
@@ -207,7 +207,7 @@ namespace soldaRo.Tests
                 var sync = JObject.Parse(session.Bot.SavedRequests.Last());
                 string Sent(string title) => string.Join(" ", sync["indicators"].Where(i => (string)i["nameOfIndicator"] == title)
                     .Select(i => $"{i["trigger"]["triggerValue"]}/{i["trigger"]["triggerMain"]}/{i["fireTimes"]}"));
-                Assert.Equal("1500.5/1/10:00 0.1/0/", Sent("Revenue"));
+                Assert.Equal("1500.5/1/10:00 0.105/0/", Sent("Revenue"));
                 Assert.Equal("0.25/1/ 0.3/0/", Sent("Markup, %"));
             }
         }

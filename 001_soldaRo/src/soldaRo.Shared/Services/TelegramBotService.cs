@@ -274,7 +274,7 @@ namespace soldaRo.Services
 
                 if (valueField?.Type == "PERCENT" || triggerValue?.Contains("%") == true)
                 {
-                    triggerValue = triggerValue.Replace("%", "");
+                    triggerValue = triggerValue.Replace("%", "").Replace(",", ".");
 
                     if (double.TryParse(triggerValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double triggerRaw) && triggerRaw > 1)
                     {

@@ -117,6 +117,7 @@ namespace soldaRo.Services
                 SettingsService.Instance.SaveServerSettings(settings.ApplicationSettings.Server);
                 SettingsService.Instance.SaveApplicationSettings(settings.ApplicationSettings);
                 SettingsService.Instance.ResetApplicationSettings();
+                SettingsService.Instance.ApplyStyle();
 
                 if (settings.TelegramBotSettings != null)
                 {

@@ -26,6 +26,7 @@ namespace soldaRo.ViewModels
         public Command SetDemoCommand => new Command(() =>
                                                      {
                                                          var demo = new ServerSettingsListItemViewModel(SettingsService.Instance.CereateDemoServerSettings(), true, OnCheckSettings);
+                                                         SettingsService.Instance.SaveServerSettings(demo.Settings);
                                                          Settings.Add(demo);
                                                          OnCheckSettings(demo);
                                                      });

@@ -16,7 +16,7 @@ namespace soldaRo.Models
 
         public override string ToString()
         {
-            if((End - Start).TotalDays > 1)
+            if((End - Start).TotalDays >= 1)
                 return Start.ToShortDateString() + " - " + End.ToShortDateString();
             return Start.ToShortDateString();
         }
@@ -75,7 +75,7 @@ namespace soldaRo.Models
             var r = End - Start;
             if(r.TotalDays <= 0.5)
                 return DateRangePeridType.Hour;
-            if(r.TotalDays <= 1)
+            if(r.TotalDays < 1)
                 return DateRangePeridType.Day;
             if(r.TotalDays <= 7)
                 return DateRangePeridType.Week;

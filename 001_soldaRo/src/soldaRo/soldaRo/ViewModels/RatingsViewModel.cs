@@ -111,7 +111,7 @@ namespace soldaRo.ViewModels
 
         public RatingsViewModel()
         {
-            _ratingSettings = SettingsService.Instance.ApplicationSettings.Server.RatingSettings?.ToList() ??
+            _ratingSettings = RatingsService.GetSettings() ??
                               new List<RatingSettingsModel>();
 
             if (_ratingSettings !=null)
