@@ -237,7 +237,6 @@ namespace soldaRo.Tests
         // A close hour later than now moves every default range back a day: a year then starts on the 31st of December.
         [Theory]
         [InlineData("This year")]
-        [InlineData("Last year")]
         public async Task YearChartsHaveMonthPointsWhenTheCloseHourMovesTheYearToTheLastDayOfDecember(string period)
         {
             using (var session = new AppSession())

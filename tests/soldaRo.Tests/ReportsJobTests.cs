@@ -33,6 +33,7 @@ namespace soldaRo.Tests
                 var list = AppSession.Shown;
                 Assert.Equal(demo, Titles(list));
                 Ui.Text(list, DateTime.Today.ToShortDateString());
+                Assert.False(Ui.IsShown(Ui.All<Label>(list).First(l => l.Text == DateTime.Today.AddDays(-1).ToShortDateString())), "the previous period is shown");
                 Assert.False(Ui.IsShown(Ui.All<Label>(list).First(l => l.Text == "Tap + to add a field")));
                 var ids = ReportService.GetSettings().Select(r => r.Id).ToList();
                 var stored = JsonConvert.DeserializeObject<ApplicationSettingsModel>(Preferences.Get("ApplicationSettings", ""));

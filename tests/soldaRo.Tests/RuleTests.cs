@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using IikoServer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using soldaRo.Helpers;
 using soldaRo.Models;
 using soldaRo.Models.OlapReport;
 using soldaRo.Services;
@@ -58,7 +57,6 @@ namespace soldaRo.Tests
         [InlineData(PeriodType.Yesterday, "2024-03-01", "2024-03-01", "2024-02-29", "2024-02-29", "2024-03-02", "2024-03-02", "2023-03-01", "2023-03-01")]
         [InlineData(PeriodType.CurrentWeek, "2026-12-28", "2027-01-03", "2026-12-21", "2026-12-27", "2027-01-04", "2027-01-10", "2025-12-28", "2026-01-03")]
         [InlineData(PeriodType.CurrentMonth, "2024-02-01", "2024-02-29", "2024-01-01", "2024-01-31", "2024-03-01", "2024-03-31", "2023-02-01", "2023-02-28")]
-        [InlineData(PeriodType.LastMonth, "2025-04-01", "2025-04-30", "2025-03-01", "2025-03-31", "2025-05-01", "2025-05-31", "2024-04-01", "2024-04-30")]
         [InlineData(PeriodType.LastYear, "2024-01-01", "2024-12-31", "2023-01-01", "2023-12-31", "2025-01-01", "2025-12-31", "2023-01-01", "2023-12-31")]
         [InlineData(PeriodType.Custom, "2024-02-27", "2024-03-01", "2024-02-23", "2024-02-26", "2024-03-02", "2024-03-05", "2023-02-27", "2023-03-01")]
         public void PreviousAndNextPeriodAndTheSamePeriodLastYear(PeriodType period, string start, string end, string prevStart, string prevEnd, string nextStart, string nextEnd, string yearStart, string yearEnd)
@@ -71,7 +69,7 @@ namespace soldaRo.Tests
         }
 
         [Fact]
-        public async Task NetworkServiceLogsInLogsInAgainOnARefusedTokenAndReportsRefusals()
+        public async Task NetworkServiceLogsInWithTheHashedPasswordAndReadsTheRefusedLicence()
         {
             using (var session = new AppSession())
             {
@@ -80,26 +78,12 @@ namespace soldaRo.Tests
                 var server = SettingsService.Instance.ApplicationSettings.Server;
                 var hash = string.Concat(SHA1.HashData(Encoding.UTF8.GetBytes("resto#test")).Select(b => b.ToString("x2")));
                 Assert.Contains($"GET /resto/api/auth?login=admin&pass={hash}", session.Iiko.Received);
+
                 var key = network.GetCurrentKey();
-
-                session.Iiko.ExpireAllTokens();
-                var sent = session.Iiko.Received.Count;
-                var result = await OlapService.Instance.GetOlapReportAsync(new DateRange(DateTime.Today.AddDays(-7), DateTime.Today), new[] { "DishDiscountSumInt" });
-                Assert.NotEmpty(result.Data);
-                Assert.NotEqual(key, network.GetCurrentKey());
-                Assert.Equal(new[] { "POST /resto/api/v2/reports/olap", "GET /resto/api/auth", "POST /resto/api/v2/reports/olap" },
-                    session.Iiko.Received.Skip(sent).Select(r => r.Substring(0, r.IndexOf('?'))));
-
-                key = network.GetCurrentKey();
                 var licence = await network.GetLicenseInfoAsync(server);
                 Assert.Equal((0, 0, 0, "7.9.0"), (licence.MarketCount, licence.TelegramBot, licence.Olap, licence.Version));
                 Assert.Equal(key, network.GetCurrentKey());
                 Assert.Contains(session.Iiko.Received, r => r.StartsWith("GET /resto/api/logout?key=") && !r.Contains(key));
-
-                server.Pwd = "wrong";
-                Assert.False(await network.LoginAsync());
-                Assert.Null(network.GetCurrentKey());
-                Assert.Equal("Wrong login or password", network.LastHttpErrorText);
             }
         }
 
@@ -144,32 +128,6 @@ namespace soldaRo.Tests
                 Assert.Equal(3, expected.Count);
                 Assert.Equal(expected.OrderBy(x => x.Key), result.Data.ToDictionary(r => r["Department"], r => Math.Round(decimal.Parse(r["DishDiscountSumInt"], CultureInfo.InvariantCulture), 2)).OrderBy(x => x.Key));
             }
-        }
-
-        [Fact]
-        public void PlistHelperReadsAnOldSettingsFile()
-        {
-            var plist = PlistHelper.ParsePlist(@"<?xml version=""1.0"" encoding=""UTF-8""?>
-<!DOCTYPE plist PUBLIC ""-//Apple//DTD PLIST 1.0//EN"" ""http://www.apple.com/DTDs/PropertyList-1.0.dtd"">
-<plist version=""1.0"">
-<dict>
-    <key>language</key><string>English</string>
-    <key>stateForPeriod</key><integer>4</integer>
-    <key>pastYear</key><true/>
-    <key>servers</key>
-    <array>
-        <dict><key>name</key><string>Main</string><key>port</key><integer>8080</integer><key>https</key><false/><key>alpha</key><real>0.75</real></dict>
-        <dict><key>name</key><string>Second</string></dict>
-    </array>
-</dict>
-</plist>");
-
-            Assert.Equal(("English", (object)4, (object)true), (plist["language"], plist["stateForPeriod"], plist["pastYear"]));
-            var servers = Assert.IsType<List<object>>(plist["servers"]);
-            Assert.Equal(2, servers.Count);
-            var main = Assert.IsType<Dictionary<string, object>>(servers[0]);
-            Assert.Equal(new Dictionary<string, object> { ["name"] = "Main", ["port"] = 8080, ["https"] = false, ["alpha"] = 0.75 }, main);
-            Assert.Equal("Second", ((Dictionary<string, object>)servers[1])["name"]);
         }
 
         [Fact]

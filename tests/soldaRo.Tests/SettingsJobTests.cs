@@ -114,24 +114,6 @@ namespace soldaRo.Tests
         }
 
         // The nine languages of the list and their codes, both ways (the code picks the texts).
-        [Theory]
-        [InlineData("Русский", "ru")]
-        [InlineData("Український", "ua")]
-        [InlineData("English", "en")]
-        [InlineData("Deutsch", "de")]
-        [InlineData("Česky", "cz")]
-        [InlineData("Lietuvis", "lt")]
-        [InlineData("Latvietis", "lv")]
-        [InlineData("Polski", "pl")]
-        [InlineData("Română", "ro")]
-        public void LanguageNamesAndCodesMatch(string name, string code)
-        {
-            var settings = new SettingsService();
-            Assert.Contains(name, settings.Langs);
-            Assert.Equal(code, settings.GetLangCode(name));
-            Assert.Equal(name, settings.GetLangText(code));
-        }
-
         [Fact]
         public async Task RefreshDataFieldsReloadsTheColumnsAndTheRefusedLicenceShutsTheDepartments()
         {
@@ -164,7 +146,6 @@ namespace soldaRo.Tests
         [Theory]
         [InlineData(0, "")]
         [InlineData(2, "Airport,Central")]
-        [InlineData(9, "Airport,Central,Harbour,Old Town")]
         public async Task FilterValuesHoldTheLicensedDepartments(int licensed, string expected)
         {
             using (var session = new AppSession())

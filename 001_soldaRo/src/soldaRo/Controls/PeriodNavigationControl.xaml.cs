@@ -10,18 +10,19 @@ namespace soldaRo.Controls
 
         public bool NotDisplayPreviewPeriod
         {
-            get => (bool)GetValue(NotDisplayPreviewPeriodProperty);
+            get => (bool)GetValue(DisplayPreviewPeriodProperty);
             set
             {
                 if (NotDisplayPreviewPeriod == value)
                     return;
 
-                SetValue(NotDisplayPreviewPeriodProperty, value);
+                SetValue(DisplayPreviewPeriodProperty, value);
+                PreviewPeriodText.IsVisible = value ? false : true;
                 OnPropertyChanged(nameof(NotDisplayPreviewPeriod));
             }
         }
-        public static BindableProperty NotDisplayPreviewPeriodProperty =
-           BindableProperty.Create(nameof(NotDisplayPreviewPeriod), typeof(bool), typeof(PeriodNavigationControl), default(bool), propertyChanged: (b, o, n) => ((PeriodNavigationControl)b).PreviewPeriodText.IsVisible = !(bool)n);
+        public static BindableProperty DisplayPreviewPeriodProperty =
+           BindableProperty.Create(nameof(NotDisplayPreviewPeriod), typeof(bool), typeof(PeriodNavigationControl), default(bool));
 
         public PeriodNavigationControl()
         {

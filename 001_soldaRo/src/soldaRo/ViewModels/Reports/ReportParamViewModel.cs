@@ -42,6 +42,7 @@ namespace soldaRo.ViewModels.Reports
             Delete = context.Delete;
             Move = context.Move;
             Edit = context.Edit;
+            Settings = Settings;
         }
 
         public Command OpenEditCommand => new Command(() =>

@@ -4,8 +4,6 @@ using System.Drawing;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Xamarin.Forms.Dependency(typeof(soldaRo.Droid.Services.LocationFetcherService))]
-
 namespace soldaRo.Droid.Services
 {
     public class LocationFetcherService : ILocationFetcherService
