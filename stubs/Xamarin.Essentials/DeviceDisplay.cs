@@ -3,24 +3,15 @@ namespace Xamarin.Essentials
 {
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo { get; set; } = new DisplayInfo(1080, 1920, 3, DisplayOrientation.Portrait);
+        public static DisplayInfo MainDisplayInfo { get; set; } = new DisplayInfo(DisplayOrientation.Portrait);
     }
 
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation)
+        public DisplayInfo(DisplayOrientation orientation)
         {
-            Width = width;
-            Height = height;
-            Density = density;
             Orientation = orientation;
         }
-
-        public double Width { get; }
-
-        public double Height { get; }
-
-        public double Density { get; }
 
         public DisplayOrientation Orientation { get; }
     }

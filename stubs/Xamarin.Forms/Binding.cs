@@ -21,8 +21,6 @@ namespace Xamarin.Forms
     {
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object TargetNullValue { get; set; }
-        public object FallbackValue { get; set; }
     }
 
     public sealed class Binding : BindingBase
@@ -106,18 +104,14 @@ namespace Xamarin.Forms
                 {
                     value = _binding.Converter.Convert(value, _property.ReturnType, _binding.ConverterParameter, CultureInfo.CurrentUICulture);
                 }
-                if (value == null && _binding.TargetNullValue != null)
-                {
-                    value = _binding.TargetNullValue;
-                }
-                else if (_binding.StringFormat != null)
+                if (_binding.StringFormat != null)
                 {
                     value = string.Format(_binding.StringFormat, value);
                 }
             }
             else
             {
-                value = _binding.FallbackValue ?? _property.DefaultValue;
+                value = _property.DefaultValue;
             }
             if (Conv.TryConvert(ref value, _property.ReturnType))
             {

@@ -119,22 +119,14 @@ namespace Xamarin.Forms
     public class Button : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Button));
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Button), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Button), 14d);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Button), default(Thickness));
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button));
 
         public string Text
         {
             get => (string)GetValue(TextProperty);
             set => SetValue(TextProperty, value);
-        }
-
-        public Color TextColor
-        {
-            get => (Color)GetValue(TextColorProperty);
-            set => SetValue(TextColorProperty, value);
         }
 
         [TypeConverter(typeof(FontSizeConverter))]
@@ -156,30 +148,21 @@ namespace Xamarin.Forms
             set => SetValue(CommandProperty, value);
         }
 
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
-        public event EventHandler Clicked;
-
-        // What a tap on the button does: runs Command (if it can execute) and raises Clicked.
+        // What a tap on the button does: runs Command (if it can execute).
         public void SendClicked()
         {
             if (!IsEnabled)
             {
                 return;
             }
-            Cmd.Run(Command, CommandParameter);
-            Clicked?.Invoke(this, EventArgs.Empty);
+            Cmd.Run(Command, null);
         }
     }
 
     public class InputView : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), null, BindingMode.TwoWay,
-            (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+            (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs()));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(InputView));
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(InputView), Keyboard.Default);
         public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(InputView), int.MaxValue);
@@ -215,7 +198,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry), false);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Entry), 14d);
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Entry), TextAlignment.Start);
 
         public bool IsPassword
         {
@@ -229,34 +211,24 @@ namespace Xamarin.Forms
             get => (double)GetValue(FontSizeProperty);
             set => SetValue(FontSizeProperty, value);
         }
-
-        public TextAlignment HorizontalTextAlignment
-        {
-            get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty);
-            set => SetValue(HorizontalTextAlignmentProperty, value);
-        }
     }
 
     public class Switch : View
     {
-        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
-            (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
+        public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay);
 
         public bool IsToggled
         {
             get => (bool)GetValue(IsToggledProperty);
             set => SetValue(IsToggledProperty, value);
         }
-
-        public event EventHandler<ToggledEventArgs> Toggled;
     }
 
     public class Slider : View
     {
         public static readonly BindableProperty MinimumProperty = BindableProperty.Create(nameof(Minimum), typeof(double), typeof(Slider), 0d);
         public static readonly BindableProperty MaximumProperty = BindableProperty.Create(nameof(Maximum), typeof(double), typeof(Slider), 1d);
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double), typeof(Slider), 0d, BindingMode.TwoWay,
-            (b, o, n) => ((Slider)b).ValueChanged?.Invoke(b, new ValueChangedEventArgs((double)o, (double)n)));
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double), typeof(Slider), 0d, BindingMode.TwoWay);
 
         public double Minimum
         {
@@ -275,14 +247,12 @@ namespace Xamarin.Forms
             get => (double)GetValue(ValueProperty);
             set => SetValue(ValueProperty, value);
         }
-
-        public event EventHandler<ValueChangedEventArgs> ValueChanged;
     }
 
     public class DatePicker : View
     {
         public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), null, BindingMode.TwoWay,
-            (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)), b => DateTime.Today);
+            defaultValueCreator: b => DateTime.Today);
         public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), new DateTime(1900, 1, 1));
         public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), new DateTime(2100, 12, 31));
 
@@ -303,8 +273,6 @@ namespace Xamarin.Forms
             get => (DateTime)GetValue(MaximumDateProperty);
             set => SetValue(MaximumDateProperty, value);
         }
-
-        public event EventHandler<DateChangedEventArgs> DateSelected;
     }
 
     public class BoxView : View
@@ -351,24 +319,6 @@ namespace Xamarin.Forms
         {
             get => (Color)GetValue(ProgressColorProperty);
             set => SetValue(ProgressColorProperty, value);
-        }
-    }
-
-    public class Image : View
-    {
-        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(Image));
-        public static readonly BindableProperty AspectProperty = BindableProperty.Create(nameof(Aspect), typeof(Aspect), typeof(Image), Aspect.AspectFit);
-
-        public ImageSource Source
-        {
-            get => (ImageSource)GetValue(SourceProperty);
-            set => SetValue(SourceProperty, value);
-        }
-
-        public Aspect Aspect
-        {
-            get => (Aspect)GetValue(AspectProperty);
-            set => SetValue(AspectProperty, value);
         }
     }
 
@@ -423,17 +373,13 @@ namespace Xamarin.Forms
                 }
             }
             Cmd.Run(Command, CommandParameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+            Tapped?.Invoke(sender, new TappedEventArgs());
         }
     }
 
     public interface ISwipeItem
     {
         ICommand Command { get; set; }
-        object CommandParameter { get; set; }
-        bool IsVisible { get; set; }
-
-        event EventHandler<EventArgs> Invoked;
 
         void OnInvoked();
     }
@@ -442,7 +388,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(SwipeItem));
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(SwipeItem), Color.Default);
-        public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(SwipeItem), true);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SwipeItem));
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(SwipeItem));
 
@@ -458,12 +403,6 @@ namespace Xamarin.Forms
             set => SetValue(BackgroundColorProperty, value);
         }
 
-        public bool IsVisible
-        {
-            get => (bool)GetValue(IsVisibleProperty);
-            set => SetValue(IsVisibleProperty, value);
-        }
-
         public ICommand Command
         {
             get => (ICommand)GetValue(CommandProperty);
@@ -476,20 +415,13 @@ namespace Xamarin.Forms
             set => SetValue(CommandParameterProperty, value);
         }
 
-        public event EventHandler<EventArgs> Invoked;
-
-        // What a swipe-and-tap on the item does: runs Command with CommandParameter and raises Invoked.
-        public void OnInvoked()
-        {
-            Cmd.Run(Command, CommandParameter);
-            Invoked?.Invoke(this, EventArgs.Empty);
-        }
+        // What a swipe-and-tap on the item does: runs Command with CommandParameter.
+        public void OnInvoked() => Cmd.Run(Command, CommandParameter);
     }
 
     public class SwipeItemView : ContentView, ISwipeItem
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SwipeItemView));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(SwipeItemView));
 
         public ICommand Command
         {
@@ -497,19 +429,7 @@ namespace Xamarin.Forms
             set => SetValue(CommandProperty, value);
         }
 
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
-        public event EventHandler<EventArgs> Invoked;
-
-        public void OnInvoked()
-        {
-            Cmd.Run(Command, CommandParameter);
-            Invoked?.Invoke(this, EventArgs.Empty);
-        }
+        public void OnInvoked() => Cmd.Run(Command, null);
     }
 
     public class SwipeItems : Element, IList<ISwipeItem>
@@ -569,11 +489,10 @@ namespace Xamarin.Forms
             {
                 if ((bool)n)
                 {
-                    Cmd.Run(((RefreshView)b).Command, ((RefreshView)b).CommandParameter);
+                    Cmd.Run(((RefreshView)b).Command, null);
                 }
             });
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(RefreshView));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(RefreshView));
 
         // Setting IsRefreshing to true (what a pull does) runs Command.
         public bool IsRefreshing
@@ -587,67 +506,13 @@ namespace Xamarin.Forms
             get => (ICommand)GetValue(CommandProperty);
             set => SetValue(CommandProperty, value);
         }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
     }
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
-        {
-            OldTextValue = oldTextValue;
-            NewTextValue = newTextValue;
-        }
-
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
-    }
-
-    public class ToggledEventArgs : EventArgs
-    {
-        public ToggledEventArgs(bool value)
-        {
-            Value = value;
-        }
-
-        public bool Value { get; }
-    }
-
-    public class ValueChangedEventArgs : EventArgs
-    {
-        public ValueChangedEventArgs(double oldValue, double newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public double OldValue { get; }
-        public double NewValue { get; }
-    }
-
-    public class DateChangedEventArgs : EventArgs
-    {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
-        {
-            OldDate = oldDate;
-            NewDate = newDate;
-        }
-
-        public DateTime OldDate { get; }
-        public DateTime NewDate { get; }
     }
 
     public class TappedEventArgs : EventArgs
     {
-        public TappedEventArgs(object parameter)
-        {
-            Parameter = parameter;
-        }
-
-        public object Parameter { get; }
     }
 }

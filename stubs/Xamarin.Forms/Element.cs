@@ -378,10 +378,6 @@ namespace Xamarin.Forms
 
         internal event Action Changed;
 
-        public int Count => _values.Count;
-        public ICollection<string> Keys => _values.Keys;
-        public ICollection<object> Values => _values.Values;
-
         public object this[string key]
         {
             get => _values.TryGetValue(key, out var v) ? v : throw new KeyNotFoundException($"The resource '{key}' is not present in the dictionary.");
@@ -400,22 +396,7 @@ namespace Xamarin.Forms
 
         public void Add(Style implicitStyle) => Add(implicitStyle.TargetType.FullName, implicitStyle);
 
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
-
         public bool TryGetValue(string key, out object value) => _values.TryGetValue(key, out value);
-
-        public bool Remove(string key)
-        {
-            var removed = _values.Remove(key);
-            Changed?.Invoke();
-            return removed;
-        }
-
-        public void Clear()
-        {
-            _values.Clear();
-            Changed?.Invoke();
-        }
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _values.GetEnumerator();
 
@@ -453,14 +434,12 @@ namespace Xamarin.Forms
         }
 
         public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 
         internal void Apply(BindableObject target, int layer)
         {
-            BasedOn?.Apply(target, layer);
             foreach (var s in Setters)
             {
                 s.Apply(target, layer);
@@ -481,7 +460,6 @@ namespace Xamarin.Forms
             {
                 target.UnsetValue(s.Property, layer);
             }
-            BasedOn?.Unapply(target, layer);
         }
     }
 

@@ -19,11 +19,6 @@ namespace Xamarin.Forms
             LoadTemplate = loadTemplate;
         }
 
-        public DataTemplate(Type type)
-        {
-            LoadTemplate = () => Activator.CreateInstance(type);
-        }
-
         public Func<object> LoadTemplate { get; set; }
 
         public object CreateContent() => LoadTemplate?.Invoke() ?? throw new InvalidOperationException("LoadTemplate should not be null");
@@ -86,13 +81,6 @@ namespace Xamarin.Forms
 
     public abstract class Cell : Element
     {
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
-
-        public bool IsEnabled
-        {
-            get => (bool)GetValue(IsEnabledProperty);
-            set => SetValue(IsEnabledProperty, value);
-        }
     }
 
     [ContentProperty(nameof(View))]
@@ -227,20 +215,12 @@ namespace Xamarin.Forms
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
-        // What a pull does: sets IsRefreshing and runs RefreshCommand.
-        public void BeginRefresh()
-        {
-            IsRefreshing = true;
-            Cmd.Run(RefreshCommand, null);
-        }
-
         void OnSelected(object item)
         {
-            var index = item == null || ItemsSource == null ? -1 : ItemsSource.Cast<object>().ToList().IndexOf(item);
-            ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(item, index));
+            ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(item));
             if (item != null)
             {
-                ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
+                ItemTapped?.Invoke(this, new ItemTappedEventArgs());
             }
         }
 
@@ -261,28 +241,16 @@ namespace Xamarin.Forms
 
     public class SelectedItemChangedEventArgs : EventArgs
     {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex)
+        public SelectedItemChangedEventArgs(object selectedItem)
         {
             SelectedItem = selectedItem;
-            SelectedItemIndex = selectedItemIndex;
         }
 
         public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
     }
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item, int itemIndex)
-        {
-            Group = group;
-            Item = item;
-            ItemIndex = itemIndex;
-        }
-
-        public object Group { get; }
-        public object Item { get; }
-        public int ItemIndex { get; }
     }
 
     public interface IItemsLayout
@@ -382,14 +350,8 @@ namespace Xamarin.Forms
         // The views made from the templates: per group its header (when grouped), then one view per item with the item as BindingContext.
         public IReadOnlyList<Element> ItemViews => _items.Views;
 
-        public event EventHandler RemainingItemsThresholdReached;
-
-        // What scrolling near the end does: raises RemainingItemsThresholdReached and runs its command.
-        public void SendRemainingItemsThresholdReached()
-        {
-            RemainingItemsThresholdReached?.Invoke(this, EventArgs.Empty);
-            Cmd.Run(RemainingItemsThresholdReachedCommand, null);
-        }
+        // What scrolling near the end does: runs RemainingItemsThresholdReachedCommand.
+        public void SendRemainingItemsThresholdReached() => Cmd.Run(RemainingItemsThresholdReachedCommand, null);
 
         public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
         {

@@ -139,9 +139,6 @@ namespace Xamarin.Forms
 
         internal bool HasAppeared { get; private set; }
 
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-
         internal virtual IEnumerable<Page> ShownChildren => Enumerable.Empty<Page>();
 
         internal static void CopyBounds(VisualElement from, VisualElement to)
@@ -184,7 +181,6 @@ namespace Xamarin.Forms
             }
             HasAppeared = true;
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
             foreach (var p in ShownChildren.ToList())
             {
                 p.SendAppearing();
@@ -202,15 +198,9 @@ namespace Xamarin.Forms
             {
                 p.SendDisappearing();
             }
-            OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnAppearing()
-        {
-        }
-
-        protected virtual void OnDisappearing()
         {
         }
 
@@ -249,10 +239,6 @@ namespace Xamarin.Forms
 
         readonly List<Page> _stack = new List<Page>();
 
-        public NavigationPage()
-        {
-        }
-
         public NavigationPage(Page root)
         {
             PushAsync(root);
@@ -274,11 +260,7 @@ namespace Xamarin.Forms
         internal IReadOnlyList<Page> Stack => _stack;
         internal override IEnumerable<Page> ShownChildren => _stack.Skip(_stack.Count - 1);
 
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-
         public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
 
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 
@@ -311,21 +293,6 @@ namespace Xamarin.Forms
             _stack.RemoveAt(_stack.Count - 1);
             Reveal(top);
             return Task.FromResult(top);
-        }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
-
-        public Task PopToRootAsync(bool animated)
-        {
-            if (_stack.Count > 1)
-            {
-                var top = CurrentPage;
-                var removed = _stack.Skip(1).ToList();
-                _stack.RemoveRange(1, _stack.Count - 1);
-                removed.Where(p => p != top).ToList().ForEach(RemoveLogical);
-                Reveal(top);
-            }
-            return Task.CompletedTask;
         }
 
         void Reveal(Page removedTop)
@@ -429,23 +396,7 @@ namespace Xamarin.Forms
         IReadOnlyList<Page> ModalStack { get; }
         IReadOnlyList<Page> NavigationStack { get; }
 
-        Task PushAsync(Page page);
-
-        Task PushAsync(Page page, bool animated);
-
-        Task<Page> PopAsync();
-
-        Task<Page> PopAsync(bool animated);
-
-        Task PopToRootAsync();
-
-        Task PopToRootAsync(bool animated);
-
-        Task PushModalAsync(Page page);
-
         Task PushModalAsync(Page page, bool animated);
-
-        Task<Page> PopModalAsync();
 
         Task<Page> PopModalAsync(bool animated);
     }
@@ -475,30 +426,12 @@ namespace Xamarin.Forms
             }
         }
 
-        NavigationPage RequireNav => Nav ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
-
         Application App => Application.Current ?? throw new InvalidOperationException("No application");
 
         public IReadOnlyList<Page> ModalStack => Application.Current?.ModalStack ?? new Page[0];
         public IReadOnlyList<Page> NavigationStack => Nav?.Stack ?? new Page[0];
 
-        public Task PushAsync(Page page) => RequireNav.PushAsync(page);
-
-        public Task PushAsync(Page page, bool animated) => RequireNav.PushAsync(page, animated);
-
-        public Task<Page> PopAsync() => RequireNav.PopAsync();
-
-        public Task<Page> PopAsync(bool animated) => RequireNav.PopAsync(animated);
-
-        public Task PopToRootAsync() => RequireNav.PopToRootAsync();
-
-        public Task PopToRootAsync(bool animated) => RequireNav.PopToRootAsync(animated);
-
-        public Task PushModalAsync(Page page) => App.PushModal(page);
-
         public Task PushModalAsync(Page page, bool animated) => App.PushModal(page);
-
-        public Task<Page> PopModalAsync() => App.PopModal();
 
         public Task<Page> PopModalAsync(bool animated) => App.PopModal();
     }
@@ -520,20 +453,11 @@ namespace Xamarin.Forms
         public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class
             => Deliver(message, typeof(TSender), typeof(TArgs), sender, args);
 
-        public static void Send<TSender>(TSender sender, string message) where TSender : class
-            => Deliver(message, typeof(TSender), null, sender, null);
-
         public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null) where TSender : class
             => Add(subscriber, message, typeof(TSender), typeof(TArgs), source, (s, a) => callback((TSender)s, (TArgs)a));
 
-        public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback, TSender source = null) where TSender : class
-            => Add(subscriber, message, typeof(TSender), null, source, (s, a) => callback((TSender)s));
-
         public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
             => Remove(subscriber, message, typeof(TSender), typeof(TArgs));
-
-        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
-            => Remove(subscriber, message, typeof(TSender), null);
 
         static void Add(object subscriber, string message, Type sender, Type args, object source, Action<object, object> callback)
         {

@@ -40,11 +40,6 @@ namespace Xamarin.Forms
             ConverterTypeName = type.AssemblyQualifiedName;
         }
 
-        public TypeConverterAttribute(string typeName)
-        {
-            ConverterTypeName = typeName;
-        }
-
         public string ConverterTypeName { get; }
     }
 
@@ -93,7 +88,6 @@ namespace Xamarin.Forms
         public double G { get; }
         public double B { get; }
         public double A { get; }
-        public bool IsDefault => !_set;
 
         public static Color Default => default(Color);
         public static readonly Color Transparent = new Color(1, 1, 1, 0);
@@ -109,8 +103,6 @@ namespace Xamarin.Forms
         static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
-
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b);
 
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
 
@@ -191,8 +183,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
 
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
 
@@ -238,7 +228,6 @@ namespace Xamarin.Forms
 
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
         public bool IsAuto => GridUnitType == GridUnitType.Auto;
         public bool IsStar => GridUnitType == GridUnitType.Star;
 
@@ -272,9 +261,7 @@ namespace Xamarin.Forms
         public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
         public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
         public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
-        public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
         public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
-        public static readonly LayoutOptions EndAndExpand = new LayoutOptions(LayoutAlignment.End, true);
         public static readonly LayoutOptions FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
 
         public LayoutOptions(LayoutAlignment alignment, bool expands)
@@ -312,30 +299,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public struct Point
-    {
-        public Point(double x, double y)
-        {
-            X = x;
-            Y = y;
-        }
-
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
-
-    public struct Size
-    {
-        public Size(double width, double height)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public double Width { get; set; }
-        public double Height { get; set; }
-    }
-
     public struct Rectangle
     {
         public Rectangle(double x, double y, double width, double height)
@@ -352,18 +315,9 @@ namespace Xamarin.Forms
         public double Height { get; set; }
     }
 
+    // Only the type of RotateTo's easing argument: animations finish at once.
     public class Easing
     {
-        readonly Func<double, double> _f;
-
-        public Easing(Func<double, double> easingFunc)
-        {
-            _f = easingFunc;
-        }
-
-        public static readonly Easing Linear = new Easing(x => x);
-
-        public double Ease(double v) => _f(v);
     }
 
     [TypeConverter(typeof(KeyboardTypeConverter))]
@@ -402,10 +356,6 @@ namespace Xamarin.Forms
     public class SolidColorBrush : Brush
     {
         public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(SolidColorBrush), Color.Default);
-
-        public SolidColorBrush()
-        {
-        }
 
         public SolidColorBrush(Color color)
         {

@@ -12,7 +12,6 @@ namespace Xamarin.Forms
     public class Command : ICommand
     {
         readonly Action<object> _execute;
-        readonly Func<object, bool> _canExecute;
 
         public Command(Action<object> execute)
         {
@@ -27,32 +26,24 @@ namespace Xamarin.Forms
             }
         }
 
-        public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute)
+        public event EventHandler CanExecuteChanged
         {
-            _canExecute = canExecute;
+            add
+            {
+            }
+            remove
+            {
+            }
         }
 
-        public Command(Action execute, Func<bool> canExecute) : this(execute)
-        {
-            _canExecute = canExecute == null ? (Func<object, bool>)null : o => canExecute();
-        }
-
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
+        public bool CanExecute(object parameter) => true;
 
         public void Execute(object parameter) => _execute(parameter);
-
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command
     {
         public Command(Action<T> execute) : base(o => execute(Cast(o)))
-        {
-        }
-
-        public Command(Action<T> execute, Func<T, bool> canExecute) : base(o => execute(Cast(o)), o => canExecute(Cast(o)))
         {
         }
 
@@ -70,25 +61,15 @@ namespace Xamarin.Forms
         internal Type Implementor { get; }
     }
 
-    // Register<T> appends T to a list; Resolve/Get use an explicit registration, else the first registered class assignable to T, one global instance per type.
+    // Register<T> appends T to a list; Resolve/Get use the first registered class assignable to T, one global instance per type.
     public static class DependencyService
     {
         static readonly object s_lock = new object();
         static readonly List<Type> s_types = new List<Type>();
-        static readonly Dictionary<Type, Type> s_explicit = new Dictionary<Type, Type>();
         static readonly Dictionary<Type, object> s_instances = new Dictionary<Type, object>();
         static bool s_initialized;
 
         public static void Register<T>() where T : class => Add(typeof(T));
-
-        public static void Register<T, TImpl>() where T : class where TImpl : class, T
-        {
-            lock (s_lock)
-            {
-                Add(typeof(T));
-                s_explicit[typeof(T)] = typeof(TImpl);
-            }
-        }
 
         public static T Resolve<T>(DependencyFetchTarget fallbackFetchTarget = DependencyFetchTarget.GlobalInstance) where T : class => Get<T>(fallbackFetchTarget);
 
@@ -101,7 +82,7 @@ namespace Xamarin.Forms
             Type impl;
             lock (s_lock)
             {
-                impl = s_explicit.TryGetValue(typeof(T), out var e) ? e : s_types.FirstOrDefault(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract);
+                impl = s_types.FirstOrDefault(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract);
             }
             if (impl == null)
             {
@@ -154,12 +135,8 @@ namespace Xamarin.Forms
 
     public static class Device
     {
-        public const string Android = "Android";
-
         static readonly HashSet<Timer> s_timers = new HashSet<Timer>();
         static readonly List<Action> s_pending = new List<Action>();
-
-        public static string RuntimePlatform => Android;
 
         public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
 
@@ -256,7 +233,5 @@ namespace Xamarin.Forms
         }
 
         public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null) => Set(view, VisualElement.RotationProperty, rotation);
-
-        public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null) => Set(view, VisualElement.OpacityProperty, opacity);
     }
 }

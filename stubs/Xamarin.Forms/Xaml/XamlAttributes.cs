@@ -56,15 +56,11 @@ namespace Xamarin.Forms.Xaml
         object ProvideValue(IServiceProvider serviceProvider);
     }
 
-    // {OnPlatform iOS=...}: the app runs as Android; without an Android value the target gets its type's default.
+    // {OnPlatform iOS=...}: the app runs as Android and gives no Android value, so the target gets its type's default.
     public class OnPlatformExtension : IMarkupExtension
     {
-        public object Default { get; set; }
-
-        public object Android { get; set; }
-
         public object iOS { get; set; }
 
-        public object ProvideValue(IServiceProvider serviceProvider) => Android ?? Default;
+        public object ProvideValue(IServiceProvider serviceProvider) => null;
     }
 }
