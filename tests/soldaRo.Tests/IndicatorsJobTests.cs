@@ -62,6 +62,13 @@ namespace soldaRo.Tests
                 await LoadedAsync(page);
                 Assert.Equal(new[] { D(-2), N(Revenue(2)), N(Revenue(3)) }, new[] { vm.CurrentPeriodText }.Concat(Shown(Tile(page, "Revenue")).Skip(1)));
 
+                // a second tap while the tiles still load the first: they end on the day of the last tap
+                var left = Ui.Icon(page, "angle-left");
+                Ui.Tap(left);
+                Ui.Tap(left);
+                await LoadedAsync(page);
+                Assert.Equal(new[] { D(-4), N(Revenue(4)), N(Revenue(5)) }, new[] { vm.CurrentPeriodText }.Concat(Shown(Tile(page, "Revenue")).Skip(1)));
+
                 await ChoosePeriodAsync(session, page, "Custom period");
                 var custom = await session.WaitForPageAsync<SelectCustomPeriodView>();
                 var pickers = Ui.All<DatePicker>(custom).ToList();
@@ -86,7 +93,7 @@ namespace soldaRo.Tests
 
                 Ui.Tap(Ui.HeaderButtons(page)[1]);
                 var filters = await session.WaitForPageAsync<SelectFiltersView>();
-                await PickValueAsync(session, filters, "wordDepartment", "Central");
+                await PickValueAsync(session, filters, "wordDepartment", "Central", typed: "harb");
                 Ui.Text(filters, "Central");
                 filters.SendBackButtonPressed();
                 await session.WaitForPageAsync<IndicatorsView>();
@@ -123,6 +130,14 @@ namespace soldaRo.Tests
                 await LoadedAsync(page);
                 Assert.Equal(80, Ui.All<Grid>(Tile(page, "Revenue")).First(g => g.HeightRequest > 0).HeightRequest);
                 Assert.Equal(N(Revenue(1, 1, maxHour: hour)), Shown(Tile(page, "Revenue"))[2]);
+
+                // a close hour later than now: the previous day counts from the close hour on and up to this hour
+                SettingsService.Instance.ApplicationSettings.Server.CloseHour = Math.Min(hour + 1, 23);
+                var before = session.Iiko.Received.Count;
+                Ui.All<RefreshView>(page).First().IsRefreshing = true;
+                await Ui.UntilAsync(() => session.Iiko.Received.Count >= before + 12);
+                await LoadedAsync(page);
+                Assert.Contains(session.Iiko.Received.Skip(before), r => r.Contains("\"HourClose\"") && r.Split("\"HourClose\"")[1].Split(']')[0].Contains($"\"{hour:D2}\""));
             }
         }
 
@@ -200,6 +215,17 @@ namespace soldaRo.Tests
                 Assert.Equal(new[] { "Orders", "Revenue", "Revenue", "Average check", "Markup, %" }, saved());
                 Assert.Equal(Enumerable.Range(1, 13), IndicatorService.GetIndicatorSettings().Select(s => s.Order));
                 Assert.DoesNotContain(vm.Indicators, i => i.Title == "Guests");
+
+                // the last tile shown moves right, next to a tile not shown yet
+                session.Phone.AnswerActionSheet = a => "Move";
+                var last = vm.Indicators.Last();
+                var position = vm.Indicators.Count;
+                var tile = Ui.All<IndicatorControl>(page).Single(t => t.BindingContext == last);
+                Ui.TapIcon(tile, "dots");
+                Ui.TapIcon(tile, "angle-right");
+                Ui.Tap(tile, "OK");
+                Assert.Same(last, vm.Indicators[position]);
+                Assert.Equal(last.Settings.Id, IndicatorService.GetIndicatorSettings()[position].Id);
             }
         }
 
@@ -272,13 +298,17 @@ namespace soldaRo.Tests
             Ui.All<ListView>(select).First().SelectedItem = select.ViewModel.Periods.First(p => p.Item2 == period);
         }
 
-        // In a filter list: taps the filter, taps the value in its value list and goes back to the filter list.
-        private static async Task PickValueAsync(AppSession session, SelectFiltersView filters, string code, string value)
+        // In a filter list: taps the filter, taps the value in its value list (then types into the search, if given) and goes back to the filter list.
+        private static async Task PickValueAsync(AppSession session, SelectFiltersView filters, string code, string value, string typed = null)
         {
             Ui.All<ListView>(filters).First().SelectedItem = filters.ViewModel.ListFilters.First(f => f.Filter.Code == code);
             var select = await session.WaitForPageAsync<SelectView>();
             var list = Ui.All<ListView>(select).First();
             list.SelectedItem = ((IEnumerable<SelectItemViewModel<FilterItemValueModel>>)list.ItemsSource).First(i => i.Item.Value == value);
+            if (typed != null)
+            {
+                Ui.All<Entry>(select).Single().Text = typed;
+            }
             select.SendBackButtonPressed();
             await session.WaitForPageAsync<SelectFiltersView>();
         }

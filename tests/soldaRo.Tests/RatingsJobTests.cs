@@ -37,6 +37,19 @@ namespace soldaRo.Tests
 
                 Assert.Equal(DateTime.Today.AddDays(-1).ToShortDateString(), vm.CurrentPeriodText);
                 Assert.Equal(Sum("Revenue by waiter", Expected(1, Waiter)[0], Expected(2, Waiter)[0]), OpenSum(page, "Revenue by waiter"));
+
+                // a second tap while the ratings still load the first: they end on the day of the last tap
+                var left = Ui.Icon(page, "angle-left");
+                Ui.Tap(left);
+                Ui.Tap(left);
+                await LoadedAsync(vm);
+                Assert.Equal(Sum("Revenue by waiter", Expected(3, Waiter)[0], Expected(4, Waiter)[0]), OpenSum(page, "Revenue by waiter"));
+
+                // the server gone: a pull fails and the ratings stop loading
+                session.Iiko.Dispose();
+                Ui.All<RefreshView>(page).First().IsRefreshing = true;
+                await session.Phone.SettleAsync(300, 10000);
+                await LoadedAsync(vm);
             }
         }
 
@@ -81,6 +94,14 @@ namespace soldaRo.Tests
                 var rating = vm.Ratings.First(r => r.Title == "Revenue by waiter");
                 Assert.Equal((preview.Name, preview.Name == null ? null : (double?)preview.Percent), (rating.PreviewName, rating.PreviewPeriodPercent));
                 Assert.Contains(session.Iiko.Received, r => r.Contains("\"HourClose\":{\"filterType\":\"IncludeValues\",\"values\":[\"00\","));
+
+                // a close hour later than now: the previous day counts from the close hour on and up to this hour
+                var hour = DateTime.Now.Hour;
+                SettingsService.Instance.ApplicationSettings.Server.CloseHour = Math.Min(hour + 1, 23);
+                var before = session.Iiko.Received.Count;
+                rating.LoadData();
+                await LoadedAsync(vm);
+                Assert.Contains(session.Iiko.Received.Skip(before), r => r.Contains("\"HourClose\"") && r.Split("\"HourClose\"")[1].Split(']')[0].Contains($"\"{hour:D2}\""));
             }
         }
 
@@ -147,6 +168,21 @@ namespace soldaRo.Tests
                 var reopened = await session.WaitForPageAsync<RatingsView>();
                 Assert.NotSame(page, reopened);
                 Assert.Equal("Central waiters", ((RatingsViewModel)reopened.BindingContext).Ratings[0].Title);
+
+                // no returns today: every waiter's figure is 0 and the rating still shows its leader with 0 %
+                vm = (RatingsViewModel)reopened.BindingContext;
+                Ui.Tap(Ui.HeaderButtons(reopened)[2]);
+                editor = await session.WaitForPageAsync<RatingSettingsView>();
+                Ui.All<Entry>(editor).First().Text = "Returns by waiter";
+                Ui.Tap(editor, "Group by");
+                await PickAsync(session, "Order waiter");
+                Ui.Tap(editor, "Indicator");
+                await PickAsync(session, "Returns");
+                editor.SendBackButtonPressed();
+                await session.WaitForPageAsync<RatingsView>();
+                await LoadedAsync(vm);
+                Assert.NotNull(vm.Ratings[0].CurrentName);
+                Assert.Equal((0m, 0d), (vm.Ratings[0].CurrentPeriodValue, vm.Ratings[0].CurrentPeriodPercent));
             }
         }
 
@@ -181,6 +217,22 @@ namespace soldaRo.Tests
                 var saved = RatingsService.GetSettings();
                 Assert.Equal(expected, saved.Select(r => r.Title).Take(expected.Length));
                 Assert.Equal(Enumerable.Range(1, saved.Count), saved.Select(r => r.Order));
+
+                // reopened with more ratings than it shows: the last one shown moves down, past one not shown yet
+                await ActionAsync(session, page, titles[0], "Copy");
+                Ui.OpenMenu("Ratings");
+                page = await session.WaitForPageAsync<RatingsView>();
+                vm = (RatingsViewModel)page.BindingContext;
+                await LoadedAsync(vm);
+                var last = vm.Ratings.Last();
+                var position = vm.Ratings.Count;
+                Assert.True(position < RatingsService.GetSettings().Count);
+                await ActionAsync(session, page, last.Title, "Move");
+                var lastControl = Ui.All<RatingControl>(page).Single(c => c.BindingContext == last);
+                Ui.TapIcon(lastControl, "arrow-down");
+                Ui.Tap(lastControl, "OK");
+                Assert.Same(last, vm.Ratings[position]);
+                Assert.Equal(last.Settings.Id, RatingsService.GetSettings()[position].Id);
             }
         }
 

@@ -62,6 +62,15 @@ namespace soldaRo.Tests
                 Pick(types, "Deliveries");
                 Ui.Text(await session.WaitForPageAsync<ReportSettingsView>(), "Deliveries");
                 await AddFieldsAsync(session, page, "1", "Delivery city", "Courier");
+                Ui.Tap(Ui.All<View>(page).First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => Equals(t.CommandParameter, "1"))));
+                var groups = await session.WaitForPageAsync<ReportParamsView>();
+                session.Phone.AnswerActionSheet = a => "Move";
+                var courier = Ui.All<ReportParamControl>(groups).Last();
+                Ui.TapIcon(courier, "dots");
+                Ui.TapIcon(courier, "arrow-down"); // the last field moved down stays last
+                Ui.Tap(courier, "OK");
+                Ui.TapIcon(groups, "back");
+                await session.WaitForPageAsync<ReportSettingsView>();
                 await AddFieldsAsync(session, page, "0", "Sales after discount");
                 Ui.Tap(page, "Deleted dishes, Deleted orders, Storno");
                 var values = await FilterValuesAsync(session, await session.WaitForPageAsync<ReportSelectFiltersView>(), "Dish");
@@ -73,12 +82,16 @@ namespace soldaRo.Tests
                 Ui.Text(filters, "Mineral water");
                 Ui.TapIcon(filters, "back");
                 Ui.Text(await session.WaitForPageAsync<ReportSettingsView>(), "Deleted dishes, Deleted orders, Storno, Dish");
+                Ui.Tap(page, "Deliveries");
+                (await session.WaitForPageAsync<SelectView>()).SendBackButtonPressed(); // the type picker left with the same type keeps the filters
+                Ui.Text(await session.WaitForPageAsync<ReportSettingsView>(), "Deleted dishes, Deleted orders, Storno, Dish");
                 Ui.TapIcon(page, "back");
 
                 Assert.Equal("Couriers", Titles(await session.WaitForPageAsync<ReportsView>()).Last());
                 var saved = ReportService.GetSettings().Last();
                 Assert.Equal(OlapReportType.DELIVERIES, saved.ReportType);
                 Assert.Equal(new[] { "Delivery.City", "Delivery.Courier", "DishDiscountSumInt" }, saved.Groups.Concat(saved.Summary).Select(f => f.Field.Id));
+                Assert.Equal(new[] { 1, 2 }, saved.Groups.Select(f => f.Order));
                 var dish = saved.Filters.Single(f => f.ParamName == "DishName");
                 Assert.False(dish.IsInclude);
                 Assert.Equal("Mineral water", dish.Values.Single().Code);

@@ -103,9 +103,15 @@ namespace soldaRo.Tests
                     bitmap.Erase(SKColors.Coral);
                     File.WriteAllBytes(picture, image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
                 }
-                FilePicker.HostPick = options => new FileResult(picture);
+                var text = Path.Combine(session.DataFolder, "notes.txt");
+                File.WriteAllText(text, "not a picture");
+                FilePicker.HostPick = options => new FileResult(text);
                 var edit = await EditAsync(session, await OpenServerListAsync(session), "Local");
                 var server = ((ServerSettingsViewModel)edit.BindingContext).Settings;
+                Ui.Tap(edit, "Choose background"); // a file that is no picture changes nothing
+                await session.Phone.SettleAsync(300);
+                Assert.Null(server.BgPath);
+                FilePicker.HostPick = options => new FileResult(picture);
                 Ui.Tap(edit, "Choose background");
                 await Ui.UntilAsync(() => server.BgPath != null);
                 Ui.All<Slider>(edit).Single().Value = 40;
@@ -191,6 +197,7 @@ namespace soldaRo.Tests
                 Assert.Equal(("Old sales", "Department", "DishDiscountSumInt,GuestNum"), (report.Title, report.Groups.Single().Field.Id, string.Join(",", report.Summary.Select(x => x.Field.Id))));
                 Assert.Equal(("DishName", false, "Borscht"), (filter.ParamName, filter.IsInclude, filter.Values.Single().Code));
                 Assert.Contains(session.Iiko.Received, r => r.StartsWith("POST /resto/api/v2/reports/olap?"));
+                await Ui.UntilAsync(() => session.Iiko.Received.Any(r => r.Contains("\"Delivery.IsDelivery\":{\"filterType\":\"IncludeValues\",\"values\":[\"ORDER_WITHOUT_DELIVERY\"]")));
             }
         }
 
@@ -262,7 +269,8 @@ namespace soldaRo.Tests
                 Field("Department", "Department", "ENUM", false) + Field("DishName", "Dish", "STRING", false) + "</dict>" +
                 "<key>indicators</key><array><dict><key>nameOfIndicator</key><string>Old revenue</string><key>agrCells</key>" + Strings("DishDiscountSumInt") +
                 "<key>localFilter</key><dict><key>d</key>" + Strings("Centre") + "</dict></dict>" +
-                "<dict><key>nameOfIndicator</key><string>Old guests</string><key>agrCells</key>" + Strings("GuestNum") + "</dict></array>" +
+                "<dict><key>nameOfIndicator</key><string>Old guests</string><key>agrCells</key>" + Strings("GuestNum") +
+                "<key>localFilter</key><dict><key>Delivery</key>" + Strings("ORDER_WITHOUT_DELIVERY") + "</dict></dict></array>" +
                 "<key>drcpArray</key><array>" + Strings("Centre", "Main", "Anna", "Hall", "Cash 1", "Kitchen", "Cash", "Soups", "Dine in") +
                 Strings("Harbour", "Main", "Boris", "Hall", "Cash 2", "Bar", "Card", "Drinks", "Delivery") + "</array>" +
                 "<key>ratings</key><array><dict><key>nameOfRate</key><string>Old dishes</string><key>agrId</key>" + Strings("DishDiscountSumInt") +

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using soldaRo.Models;
 using soldaRo.Models.TelegramBot;
 using soldaRo.Models.TelegramBot.Settings;
 using soldaRo.Services;
@@ -201,6 +203,7 @@ namespace soldaRo.Tests
                 revenue.Triggers = new[] { Trigger("1500,5"), Trigger("10,5%") };
                 settings.Indicators.Single(s => s.LinkObjectId == Id("Markup, %")).Triggers = new[] { Trigger("25"), Trigger("0.3") };
                 TelegramBotService.SaveSettings(settings);
+                RatingsService.Save(new List<RatingSettingsModel>()); // each rating deleted: the sync sets the demo ratings again and keeps the triggers
 
                 await TelegramBotService.SyncAsync();
 

@@ -69,8 +69,10 @@ namespace soldaRo.Tests
         public static void Tap(Element root, string text) => Tap(Text(root, text));
 
         // Taps the visible SVG icon of that name (back, plus, dots, filter, settings, angle-left, ...) as a finger does.
-        public static void TapIcon(Element root, string icon) =>
-            Tap(All<FFImageLoading.Svg.Forms.SvgCachedImage>(root).First(i => IsShown(i) && i.Source?.ToString() == $"resource://soldaRo.Resources.Svg.{icon}.svg"));
+        public static void TapIcon(Element root, string icon) => Tap(Icon(root, icon));
+
+        public static View Icon(Element root, string icon) =>
+            All<FFImageLoading.Svg.Forms.SvgCachedImage>(root).First(i => IsShown(i) && i.Source?.ToString() == $"resource://soldaRo.Resources.Svg.{icon}.svg");
 
         // The header's action buttons of a page, left to right.
         public static IList<View> HeaderButtons(Page page) => All<HeaderControl>(page).First().ActionButtons.Children;

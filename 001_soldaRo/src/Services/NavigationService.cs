@@ -113,7 +113,7 @@ namespace soldaRo.Services
                 currentPage = navigationPage;
             }
 
-            return currentPage != null && currentPage.Navigation.NavigationStack.Count > 0;
+            return currentPage != null && currentPage.Navigation.NavigationStack.Count > 1;
         }
     }
 }

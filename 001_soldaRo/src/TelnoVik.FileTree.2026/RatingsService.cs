@@ -95,7 +95,7 @@ namespace soldaRo.Services
                                 DateTime.Now.Hour - (int) SettingsService.Instance.ApplicationSettings.Server.CloseHour + 1)
                             .Select(x => x.ToString("D2")).ToArray();
                     else
-                        hours = Enumerable.Range(0, DateTime.Now.Hour).Select(x => x.ToString("D2")).ToArray().Concat(
+                        hours = Enumerable.Range(0, DateTime.Now.Hour + 1).Select(x => x.ToString("D2")).ToArray().Concat(
                             Enumerable
                                 .Range((int) SettingsService.Instance.ApplicationSettings.Server.CloseHour,
                                     24 - (int) SettingsService.Instance.ApplicationSettings.Server.CloseHour)
@@ -183,7 +183,7 @@ namespace soldaRo.Services
                 var sum = ratingItems.Sum(x => x.Value);
                 foreach (var item in ratingItems)
                 {
-                    item.Percent = (double?) (item.Value / sum) * 100;
+                    item.Percent = sum == 0 ? 0 : (double?) (item.Value / sum) * 100;
                     item.Progress = item.Percent / 100;
                 }
             }

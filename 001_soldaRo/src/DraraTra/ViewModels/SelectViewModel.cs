@@ -102,7 +102,7 @@ namespace soldaRo.ViewModels
             }
         }
 
-        public IList<T> SelectedItems => Items?.Where(x => x.IsSelect).Select(x => x.Item).ToArray();
+        public IList<T> SelectedItems => _originItems?.Where(x => x.IsSelect).Select(x => x.Item).ToArray();
         
         public void Filter(string filter)
         {

@@ -95,7 +95,7 @@ namespace soldaRo.ViewModels
                         {
                             if (original == null)
                             {
-                                throw new ArgumentNullException(nameof(original));
+                                return;
                             }
 
                             int width, height;

@@ -191,7 +191,7 @@ namespace soldaRo.ViewModels
 
         public IndicatorsViewModel() : base(true)
         {
-            _indicatorSettings = IndicatorService.GetIndicatorSettings()?.ToList();
+            _indicatorSettings = IndicatorService.GetIndicatorSettings()?.ToList() ?? new List<IndicatorSettingsModel>();
 
             if (_indicatorSettings != null)
             {
@@ -334,6 +334,11 @@ namespace soldaRo.ViewModels
             var otherMoveSettings = _indicatorSettings.First(x => x.Order == newIndex);
             otherMoveSettings.Order = currentSettings.Order;
             currentSettings.Order = newIndex;
+
+            while (Indicators.Count < newIndex)
+            {
+                AddInicatorsForShow();
+            }
 
             var otherMove = Indicators.First(x => x.Settings.Id == otherMoveSettings.Id);
 

@@ -128,7 +128,7 @@ namespace soldaRo.Services
                 wasDemo = true;
             }
 
-            if (wasDemo)
+            if (wasDemo && GetSettings() == null)
             {
                 InitDefault();
             }

@@ -22,7 +22,8 @@ namespace soldaRo.Controls
             }
         }
         public static BindableProperty DisplayPreviewPeriodProperty =
-           BindableProperty.Create(nameof(NotDisplayPreviewPeriod), typeof(bool), typeof(PeriodNavigationControl), default(bool));
+           BindableProperty.Create(nameof(NotDisplayPreviewPeriod), typeof(bool), typeof(PeriodNavigationControl), default(bool),
+               propertyChanged: (bindable, oldValue, newValue) => ((PeriodNavigationControl)bindable).PreviewPeriodText.IsVisible = !(bool)newValue);
 
         public PeriodNavigationControl()
         {

@@ -18,6 +18,7 @@ namespace soldaRo.ViewModels
         private IndicatorSettingsModel _settings;
         private bool _displayMove;
         private DateRange _datePeriod;
+        private bool _loadAgain;
 
         public bool UseYesterdayHour { get; set; }
 
@@ -128,7 +129,10 @@ namespace soldaRo.ViewModels
         public async void LoadData()
         {
             if (IsLoading)
+            {
+                _loadAgain = true;
                 return;
+            }
 
             IsLoading = true;
 
@@ -172,7 +176,7 @@ namespace soldaRo.ViewModels
                     }
                     else
                     {
-                        items = Enumerable.Range(0, DateTime.Now.Hour).Select(x => x.ToString("D2")).ToArray();
+                        items = Enumerable.Range(0, DateTime.Now.Hour + 1).Select(x => x.ToString("D2")).ToArray();
                         items = items.Concat(Enumerable.Range(SettingsService.Instance.ApplicationSettings.Server.CloseHour.Value, 23).Select(x => x.ToString("D2"))).ToArray();
                     }
                 }
@@ -192,7 +196,15 @@ namespace soldaRo.ViewModels
                 new[] { _settings.Param.Id },
                 filters: previevFilters).ContinueWith(x => previewResult = x.Result);
 
-            await Task.WhenAll(loadSaledCommand, loadPreviewSaledCommand);
+            try
+            {
+                await Task.WhenAll(loadSaledCommand, loadPreviewSaledCommand);
+            }
+            catch (Exception)
+            {
+                IsLoading = false;
+                return;
+            }
 
             if (currentResult != null && currentResult.Data.Count > 0 && currentResult.Data[0].Count > 0)
             {
@@ -239,6 +251,11 @@ namespace soldaRo.ViewModels
             FirePropertyChanged("DisplayCurrentValue");
             FirePropertyChanged("DisplayPreviewValue");
             IsLoading = false;
+            if (_loadAgain)
+            {
+                _loadAgain = false;
+                LoadData();
+            }
         }
 
         public bool HasFilter { get; set; }

@@ -21,6 +21,7 @@ namespace soldaRo.ViewModels
         private bool _useYesterdayHour;
         private IList<RatingDetailItemModel> _previewItems;
         private IList<RatingDetailItemModel> _currentItems;
+        private bool _loadAgain;
 
         public bool UseYesterdayHour
         {
@@ -237,7 +238,10 @@ namespace soldaRo.ViewModels
         public async void LoadData()
         {
             if (IsLoading)
+            {
+                _loadAgain = true;
                 return;
+            }
 
             IsLoading = true;
 
@@ -249,8 +253,16 @@ namespace soldaRo.ViewModels
                 FirePropertyChanged(nameof(BgColor));
             }
 
-            IList<IList<RatingDetailItemModel>> list =
-             await RatingsService.GetRatingDataAsync(Settings, DatePeriod, GlobalFilters);
+            IList<IList<RatingDetailItemModel>> list;
+            try
+            {
+                list = await RatingsService.GetRatingDataAsync(Settings, DatePeriod, GlobalFilters);
+            }
+            catch (Exception)
+            {
+                IsLoading = false;
+                return;
+            }
 
             _currentItems = list[0];
             _previewItems = list[1];
@@ -301,6 +313,11 @@ namespace soldaRo.ViewModels
             FirePropertyChanged(nameof(DisplayCurrentValue));
 
             IsLoading = false;
+            if (_loadAgain)
+            {
+                _loadAgain = false;
+                LoadData();
+            }
         }
 
         protected override void OnChangePeriod()

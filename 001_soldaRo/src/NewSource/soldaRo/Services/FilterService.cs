@@ -84,6 +84,7 @@ namespace soldaRo.Services
             { TypeDeliveryCodeKey, DeliveryServiceTypeFieldKey },
             { TypeOrderCodeKey, OrderTypeFieldKey },
             { DishDeleteCodeKey, DishDeleteFieldKey },
+            { DeliveryCodeKey, DeliveryFieldKey },
             { OrderDeleteCodeKey, OrderDeleteFieldKey },
             { StornedCodeKey, StornedFieldKey },
             { BanquetCodeKey, BanquetFieldKey },
@@ -367,7 +368,7 @@ namespace soldaRo.Services
             if (!filters.Any(x => x.ParamName == DepartmentFieldKey))
             {
                 IEnumerable<FilterItemValueModel> departments = GetFilterValues()[DepartmentCodeKey].Take(SettingsService.Instance.ApplicationSettings.Server.LicenseInfo.MarketCount);
-                result.Add(DepartmentFieldKey, CreateFilter(departments.Select(x => x.Value).ToArray(), false));
+                result.Add(DepartmentFieldKey, CreateFilter(departments.Select(x => x.Code).ToArray(), false));
             }
             return result;
         }

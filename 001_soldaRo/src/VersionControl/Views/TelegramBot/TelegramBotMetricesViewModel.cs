@@ -128,7 +128,7 @@ namespace soldaRo.ViewModels.TelegramBot
                 reportSettings = ReportService.CreateDemoReports();
                 isCreated = true;
             }
-            if (isCreated || TelegramBotService.GetSettings() == null)
+            if (TelegramBotService.GetSettings() == null)
             {
                 TelegramBotService.InitDefault();
             }

@@ -160,7 +160,7 @@ namespace soldaRo.ViewModels.Reports
                 }
                 field.Order = order;
             }
-            else
+            else if (field.Order > order)
             {
                 var index = CurrentList.IndexOf(field);
                 if (index > 0)

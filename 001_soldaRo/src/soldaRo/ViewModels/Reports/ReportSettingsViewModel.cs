@@ -120,7 +120,7 @@ namespace soldaRo.ViewModels.Reports
                         FirePropertyChanged(nameof(ListOfAggrigations));
                         FirePropertyChanged(nameof(ListOfFilters));
                     }
-                    else
+                    else if (Settings.ReportType != selected.ReportType)
                     {
                         Settings.ReportType = selected.ReportType;
                         Settings.Filters = selected.ReportType == OlapReportType.TRANSACTIONS

@@ -231,6 +231,9 @@ namespace soldaRo.ViewModels
             otherMoveSettings.Order = moveSettings.Order;
             moveSettings.Order = newIndex;
 
+            if (Ratings.Count < newIndex)
+                AddForShow();
+
             var otherRating = Ratings.First(x => x.Settings.Id == otherMoveSettings.Id);
 
             _ratingSettings = _ratingSettings.OrderBy(x => x.Order).ToList();
