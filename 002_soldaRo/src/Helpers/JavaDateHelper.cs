@@ -4,7 +4,7 @@ using Java.Util;
 
 namespace soldaRo.Droid.Helpers
 {
-    public static class JavaDateHepler
+    public static class JavaDateHelper
     {
         public static Date ToJavaDate(this DateTime date)
         {
