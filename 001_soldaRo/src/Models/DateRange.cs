@@ -70,18 +70,18 @@ namespace soldaRo.Models
             return new DateRange(End.AddDays(1), (End + (End - Start)).AddDays(1));
         }
 
-        public DateRangePeridType GetPeriodType()
+        public DateRangePeriodType GetPeriodType()
         {
             var r = End - Start;
             if(r.TotalDays <= 0.5)
-                return DateRangePeridType.Hour;
+                return DateRangePeriodType.Hour;
             if(r.TotalDays < 1)
-                return DateRangePeridType.Day;
+                return DateRangePeriodType.Day;
             if(r.TotalDays <= 7)
-                return DateRangePeridType.Week;
+                return DateRangePeriodType.Week;
             if(r.TotalDays <= 31)
-                return DateRangePeridType.Month;
-            return DateRangePeridType.Year;
+                return DateRangePeriodType.Month;
+            return DateRangePeriodType.Year;
         }
 
         public static DateRange GetDefaultDateRangeFromPeriod(PeriodType? period)
@@ -140,7 +140,7 @@ namespace soldaRo.Models
             return range;
         }
 
-        public enum DateRangePeridType
+        public enum DateRangePeriodType
         {
             Hour = 1,
             Day,

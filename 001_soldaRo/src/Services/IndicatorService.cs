@@ -199,15 +199,15 @@ namespace soldaRo.Services
 
         public static DateRange GetDateRange()
         {
-            var indicatorGlobalSettiings = GetIndicatorGlobalSettings();
+            var indicatorGlobalSettings = GetIndicatorGlobalSettings();
 
-            if (indicatorGlobalSettiings.Period != PeriodType.Custom)
+            if (indicatorGlobalSettings.Period != PeriodType.Custom)
             {
-                return DateRange.GetDefaultDateRangeFromPeriod(indicatorGlobalSettiings.Period);
+                return DateRange.GetDefaultDateRangeFromPeriod(indicatorGlobalSettings.Period);
             }
             else
             {
-                return indicatorGlobalSettiings.CustomPeriod ?? new DateRange(
+                return indicatorGlobalSettings.CustomPeriod ?? new DateRange(
                            DateTime.Now.Date.AddDays(-1),
                            DateTime.Now.Date);
             }

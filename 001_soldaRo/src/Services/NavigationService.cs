@@ -11,13 +11,13 @@ namespace soldaRo.Services
         public static NavigationService Instance =>
             _instance ?? (_instance = DependencyService.Resolve<NavigationService>());
 
-        public async void NavigationTo(Page navigationTo, bool notOverideDefaultPage = false)
+        public async void NavigationTo(Page navigationTo, bool notOverrideDefaultPage = false)
         {
             if (!(Application.Current.MainPage is FlyoutPage masterDetail))
             {
                 Application.Current.MainPage = masterDetail = new MainView(navigationTo);
 
-                if (notOverideDefaultPage == false)
+                if (notOverrideDefaultPage == false)
                 {
                     navigationTo = ((NavigationPage)masterDetail.Detail).CurrentPage;
                 }

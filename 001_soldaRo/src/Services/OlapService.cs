@@ -69,7 +69,7 @@ namespace soldaRo.Services
                 var dateFilterField = type == OlapReportType.TRANSACTIONS ? "DateTime.Typed" : "OpenDate.Typed";
                 if (!filters.ContainsKey(dateFilterField))
                 {
-                    var endDate = range.GetPeriodType() == DateRange.DateRangePeridType.Day ? range.Start.Date : range.End.Date;
+                    var endDate = range.GetPeriodType() == DateRange.DateRangePeriodType.Day ? range.Start.Date : range.End.Date;
                     if(type == OlapReportType.TRANSACTIONS)
                     {
                         endDate = endDate.Date.AddDays(1).AddSeconds(-1);

@@ -82,8 +82,8 @@ namespace soldaRo.Services
             ratingsFilters = FilterService.GetRatingsFilters(settings, globalFilters);
             if (displaySettings.YesterdayHour)
             {
-                if (datePeriod.GetPeriodType() == DateRange.DateRangePeridType.Hour ||
-                    datePeriod.GetPeriodType() == DateRange.DateRangePeridType.Day)
+                if (datePeriod.GetPeriodType() == DateRange.DateRangePeriodType.Hour ||
+                    datePeriod.GetPeriodType() == DateRange.DateRangePeriodType.Day)
                 {
                     string[] hours = null;
                     if (SettingsService.Instance.ApplicationSettings.Server.CloseHour == null)

@@ -18,7 +18,7 @@ namespace soldaRo.Services
         private const string ServerSettingsKey = "ServerSettings";
         public const string DefaultCurrentValueColor = "#81c7f8";
         public const string DefaultPreviewValueColor = "#2DAA79";
-        private ApplicationSettingsModel _appliationSettings;
+        private ApplicationSettingsModel _applicationSettings;
         public static SettingsService Instance => _instance ?? (_instance = DependencyService.Resolve<SettingsService>());
 
         public ApplicationSettingsModel ApplicationSettings
@@ -26,11 +26,11 @@ namespace soldaRo.Services
             get
             {
 
-                return _appliationSettings ?? (_appliationSettings = GetApplicationSettings());
+                return _applicationSettings ?? (_applicationSettings = GetApplicationSettings());
             }
             set
             {
-                _appliationSettings = value;
+                _applicationSettings = value;
             }
         }
         /// <summary>
@@ -198,7 +198,7 @@ namespace soldaRo.Services
             Preferences.Set(ServerSettingsKey, JsonConvert.SerializeObject(items));
         }
 
-        public ServerSettingsModel CereateDemoServerSettings()
+        public ServerSettingsModel CreateDemoServerSettings()
         {
             if (LocalizationService.Instance.CurrentLang != "ro")
             {
@@ -442,7 +442,7 @@ namespace soldaRo.Services
 
         public void ResetApplicationSettings()
         {
-            _appliationSettings = null;
+            _applicationSettings = null;
         }
     }
 }

@@ -185,7 +185,7 @@ namespace soldaRo.Services
                     var allFields = new[] { indicator.Param };
                     var filters = FilterService.GetFilters(indicator, FilterService.GetIndicatorGlobalFilters());
 
-                    var sync = CreateSyncBase<SyncIndicator>(TelegramBotObjctType.Indicator, trigger, settings, indicatorSettings, allFields, j == 0, indicator.Param);
+                    var sync = CreateSyncBase<SyncIndicator>(TelegramBotObjectType.Indicator, trigger, settings, indicatorSettings, allFields, j == 0, indicator.Param);
 
                     sync.NameOfIndicator = indicator.Title;
                     sync.JsonToday = CreateSyncJson(OlapReportType.SALES, filters, allFields, new OlapFieldModel[0], true);
@@ -220,16 +220,16 @@ namespace soldaRo.Services
                 foreach (var trigger in ratingSettings.Triggers)
                 {
                     var allFields = new[] { rating.Subject, rating.Param };
-                    var fieldsToday = new[] { rating.Param };
-                    var fieldsYestday = new[] { rating.Subject };
+                    var fieldSum = new[] { rating.Param };
+                    var fieldGroup = new[] { rating.Subject };
                     var filters = FilterService.GetRatingsFilters(rating, FilterService.GetRatingsGlobalFilters());
-                    var sync = CreateSyncBase<SyncRating>(TelegramBotObjctType.Rating, trigger, settings, ratingSettings, allFields, j == 0, rating.Param);
+                    var sync = CreateSyncBase<SyncRating>(TelegramBotObjectType.Rating, trigger, settings, ratingSettings, allFields, j == 0, rating.Param);
 
                     sync.NameOfRate = rating.Title;
-                    sync.JsonToday = CreateSyncJson(OlapReportType.SALES, filters, fieldsToday, fieldsYestday, true);
+                    sync.JsonToday = CreateSyncJson(OlapReportType.SALES, filters, fieldSum, fieldGroup, true);
 
                     filters = FilterService.GetRatingsFilters(rating, FilterService.GetRatingsGlobalFilters());
-                    sync.JsonYesterday = CreateSyncJson(OlapReportType.SALES, filters, fieldsToday, fieldsYestday, false);
+                    sync.JsonYesterday = CreateSyncJson(OlapReportType.SALES, filters, fieldSum, fieldGroup, false);
 
                     result.Ratings.Add(sync);
 
@@ -249,7 +249,7 @@ namespace soldaRo.Services
                 var fieldSum = report.Summary.Take(1).Select(x => x.Field).ToArray();
                 var fieldGroup = report.Groups.Take(2).Select(x => x.Field).ToArray();
                 var fields = fieldGroup.Concat(fieldSum).ToArray();
-                var sync = CreateSyncBase<SyncReport>(TelegramBotObjctType.Report, null, settings, reportSettings, fields, true);
+                var sync = CreateSyncBase<SyncReport>(TelegramBotObjectType.Report, null, settings, reportSettings, fields, true);
 
                 sync.ReportName = report.Title;
                 sync.JsonToday = CreateSyncJson(report.ReportType, FilterService.CreateReportFilters(report.Filters), fieldSum, fieldGroup, true);
@@ -259,13 +259,13 @@ namespace soldaRo.Services
             return result;
         }
 
-        private static T CreateSyncBase<T>(TelegramBotObjctType type, TelegramBotTrigger trigger, TelegramBotSettings settings, TelegramBotObjectSettings objSettings, IList<OlapFieldModel> allFields, bool isMaintTrigger, OlapFieldModel valueField = null) where T : SyncBase, new()
+        private static T CreateSyncBase<T>(TelegramBotObjectType type, TelegramBotTrigger trigger, TelegramBotSettings settings, TelegramBotObjectSettings objSettings, IList<OlapFieldModel> allFields, bool isMainTrigger, OlapFieldModel valueField = null) where T : SyncBase, new()
         {
             var result = new T
             {
                 Format = GetFormat(allFields[0].Type),
                 FieldsArray = string.Join(";", allFields.Select(x => x.Id)),
-                FireTimes = isMaintTrigger ? GetFireTimes(objSettings, settings, type) : string.Empty,
+                FireTimes = isMainTrigger ? GetFireTimes(objSettings, settings, type) : string.Empty,
             };
 
             if (trigger != null)
@@ -291,7 +291,7 @@ namespace soldaRo.Services
                         .Select((x, i) => new Tuple<string, string>(x, trigger.Days.Contains(i + 1) ? "yes" : "no"))
                         .ToDictionary(x => x.Item1, x => x.Item2),
                     TriggerEnabled = trigger.IsEnabled ? "1" : "0",
-                    TriggerMain = isMaintTrigger ? "1" : "0",
+                    TriggerMain = isMainTrigger ? "1" : "0",
                     TriggerName = trigger.Name,
                     TriggerTimeCheck = trigger.TimeCheck,
                     TriggerType = trigger.Type,
@@ -302,12 +302,12 @@ namespace soldaRo.Services
             return result;
         }
 
-        private static SyncSelectJson CreateSyncJson(OlapReportType reportType, Dictionary<string, OlapRequestFilterModel> filtes, IList<OlapFieldModel> fields, IList<OlapFieldModel> groups, bool isToday)
+        private static SyncSelectJson CreateSyncJson(OlapReportType reportType, Dictionary<string, OlapRequestFilterModel> filters, IList<OlapFieldModel> fields, IList<OlapFieldModel> groups, bool isToday)
         {
             var request = new SyncSelectJson
             {
                 ReportType = reportType.ToString(),
-                Filters = filtes,
+                Filters = filters,
                 AggregateFields = fields.Select(x => x.Id).ToArray(),
                 GroupByRowFields = groups.Select(x => x.Id).ToArray(),
             };
@@ -347,7 +347,7 @@ namespace soldaRo.Services
             };
         }
 
-        private static string GetFireTimes(TelegramBotObjectSettings settings, TelegramBotSettings gloabalSettings, TelegramBotObjctType type)
+        private static string GetFireTimes(TelegramBotObjectSettings settings, TelegramBotSettings globalSettings, TelegramBotObjectType type)
         {
             if (settings.Schedules?.Count > 0)
             {
@@ -356,9 +356,9 @@ namespace soldaRo.Services
 
             switch (type)
             {
-                case TelegramBotObjctType.Indicator: return string.Join(";", gloabalSettings.IndicatorSchedules ?? new string[0]);
-                case TelegramBotObjctType.Rating: return string.Join(";", gloabalSettings.RatingSchedules ?? new string[0]);
-                default: return string.Join(";", gloabalSettings.ReportSchedules ?? new string[0]);
+                case TelegramBotObjectType.Indicator: return string.Join(";", globalSettings.IndicatorSchedules ?? new string[0]);
+                case TelegramBotObjectType.Rating: return string.Join(";", globalSettings.RatingSchedules ?? new string[0]);
+                default: return string.Join(";", globalSettings.ReportSchedules ?? new string[0]);
             }
         }
 

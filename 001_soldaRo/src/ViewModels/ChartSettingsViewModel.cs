@@ -62,9 +62,9 @@ namespace soldaRo.ViewModels
             BackModalCommand.Execute(null);
         }
         );
-        private Command<string> _toggelCommand;
+        private Command<string> _toggleCommand;
         public Command<string> ToggleCommand =>
-            _toggelCommand ?? (_toggelCommand = new Command<string>(
+            _toggleCommand ?? (_toggleCommand = new Command<string>(
                 (p) =>
                 {
                     var id = int.Parse(p);

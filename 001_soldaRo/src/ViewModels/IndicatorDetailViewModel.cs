@@ -309,7 +309,7 @@ namespace soldaRo.ViewModels
                 GlobalSettings.Period == PeriodType.LastMonth ||
                 GlobalSettings.Period == PeriodType.CurrentMonth ||
                 (GlobalSettings.Period == PeriodType.Custom &&
-                 periodType > DateRange.DateRangePeridType.Day))
+                 periodType > DateRange.DateRangePeriodType.Day))
             {
                 groupBy = "OpenDate";
             }

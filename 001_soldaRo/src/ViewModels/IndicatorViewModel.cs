@@ -157,10 +157,10 @@ namespace soldaRo.ViewModels
                 filters: FilterService.GetFilters(Settings, GlobalFilters)).ContinueWith(x => currentResult = x.Result);
 
             OlapReportResultModel previewResult = null;
-            Dictionary<string, OlapRequestFilterModel> previevFilters = FilterService.GetFilters(Settings, GlobalFilters);
+            Dictionary<string, OlapRequestFilterModel> previewFilters = FilterService.GetFilters(Settings, GlobalFilters);
             if (UseYesterdayHour &&
-                (DatePeriod.GetPeriodType() == DateRange.DateRangePeridType.Hour ||
-                 DatePeriod.GetPeriodType() == DateRange.DateRangePeridType.Day))
+                (DatePeriod.GetPeriodType() == DateRange.DateRangePeriodType.Hour ||
+                 DatePeriod.GetPeriodType() == DateRange.DateRangePeriodType.Day))
             {
                 string[] items;
                 if (SettingsService.Instance.ApplicationSettings.Server.CloseHour is null)
@@ -181,7 +181,7 @@ namespace soldaRo.ViewModels
                     }
                 }
 
-                previevFilters.Add("HourClose", FilterService.CreateFilter(items, false));
+                previewFilters.Add("HourClose", FilterService.CreateFilter(items, false));
             }
 
             DateRange previewRange = DatePeriod.GetPreviewPeriod();
@@ -194,7 +194,7 @@ namespace soldaRo.ViewModels
             Task<OlapReportResultModel> loadPreviewSaledCommand = OlapService.Instance.GetOlapReportAsync(
                 previewRange,
                 new[] { _settings.Param.Id },
-                filters: previevFilters).ContinueWith(x => previewResult = x.Result);
+                filters: previewFilters).ContinueWith(x => previewResult = x.Result);
 
             try
             {

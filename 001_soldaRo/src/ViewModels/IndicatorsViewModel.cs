@@ -162,7 +162,7 @@ namespace soldaRo.ViewModels
             {
                 return new Command(() =>
                 {
-                    this.AddInicatorsForShow();
+                    this.AddIndicatorsForShow();
                 });
             }
         }
@@ -211,7 +211,7 @@ namespace soldaRo.ViewModels
         {
             if (_indicatorSettings?.Count > 0)
             {
-                this.AddInicatorsForShow(true);
+                this.AddIndicatorsForShow(true);
             }
             else if (!SettingsService.Instance.ApplicationSettings.Server.DeleteIndicatorManual)
             {
@@ -219,7 +219,7 @@ namespace soldaRo.ViewModels
                 {
                     IndicatorService.CreateDemoIndicators();
                     _indicatorSettings = IndicatorService.GetIndicatorSettings()?.ToList();
-                    this.AddInicatorsForShow(true);
+                    this.AddIndicatorsForShow(true);
                 }
             }
 
@@ -337,7 +337,7 @@ namespace soldaRo.ViewModels
 
             while (Indicators.Count < newIndex)
             {
-                AddInicatorsForShow();
+                AddIndicatorsForShow();
             }
 
             var otherMove = Indicators.First(x => x.Settings.Id == otherMoveSettings.Id);
@@ -410,7 +410,7 @@ namespace soldaRo.ViewModels
             await NavigationService.Instance.NavigateModalAsync(view);
         }
 
-        public void AddInicatorsForShow(bool init = false)
+        public void AddIndicatorsForShow(bool init = false)
         {
             var indicatorModels = this._indicatorSettings.Skip(Indicators?.Count ?? 0).Take(init ? 6 : 2);
             if (Indicators != null)

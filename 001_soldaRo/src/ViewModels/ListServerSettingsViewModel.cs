@@ -25,7 +25,7 @@ namespace soldaRo.ViewModels
 
         public Command SetDemoCommand => new Command(() =>
                                                      {
-                                                         var demo = new ServerSettingsListItemViewModel(SettingsService.Instance.CereateDemoServerSettings(), true, OnCheckSettings);
+                                                         var demo = new ServerSettingsListItemViewModel(SettingsService.Instance.CreateDemoServerSettings(), true, OnCheckSettings);
                                                          SettingsService.Instance.SaveServerSettings(demo.Settings);
                                                          Settings.Add(demo);
                                                          OnCheckSettings(demo);

@@ -91,12 +91,12 @@ namespace soldaRo.ViewModels
         public string CountPositions => GetCountPositions() > -1 ? $"{LocalizationService.Instance.GetLocalization("numPosForRating")} {GetCountPositions()}" : "";
         public RatingChartViewModel(
             IList<RatingDetailItemModel> currentValues,
-            IList<RatingDetailItemModel> previewsValues,
+            IList<RatingDetailItemModel> previewValues,
             RatingSettingsModel settings,
             DateRange dateRange)
         {
             CurrentValues = currentValues;
-            PreviewValues = previewsValues;
+            PreviewValues = previewValues;
             Settings = settings;
             DisplayPieLabel = RatingDisplaySettings.IsPie;
             CurrentPeriod = dateRange;

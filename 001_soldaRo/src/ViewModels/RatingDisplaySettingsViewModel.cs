@@ -13,7 +13,7 @@ namespace soldaRo.ViewModels
         private bool _isEnableAll;
         private bool _isApply;
 
-        private Command<string> _toggelCommand;
+        private Command<string> _toggleCommand;
         public RatingDisplaySettingsModel Settings
         {
             get => _settings;
@@ -99,8 +99,8 @@ namespace soldaRo.ViewModels
             Save();
             BackModalCommand.Execute(null);
         });
-        public Command<string> ToggleCommand => _toggelCommand ??
-            (_toggelCommand = new Command<string>((string p) =>
+        public Command<string> ToggleCommand => _toggleCommand ??
+            (_toggleCommand = new Command<string>((string p) =>
             {
                 switch (int.Parse(p))
                 {

@@ -55,12 +55,12 @@ namespace soldaRo.ViewModels
         {
             var view = new SelectView(false, true, "", true);
 
-            var itemsSourse = RatingsService.GetParams()
+            var itemsSource = RatingsService.GetParams()
                 .Where(x => x.IsAggregation)
                 .OrderBy(x => x.Name)
                 .ToArray();
 
-            view.SetData(itemsSourse, new[] { itemsSourse.FirstOrDefault(x => x.Id == Settings.Param?.Id) });
+            view.SetData(itemsSource, new[] { itemsSource.FirstOrDefault(x => x.Id == Settings.Param?.Id) });
 
             view.BackNotification = () =>
             {
@@ -81,12 +81,12 @@ namespace soldaRo.ViewModels
         {
             var view = new SelectView(false, true, "", true);
 
-            var itemsSourse = RatingsService.GetParams()
+            var itemsSource = RatingsService.GetParams()
                 .Where(x => x.IsGrouping && !x.IsAggregation || _exceptionGroupFieldIds.Contains(x.Id))
                 .OrderBy(x => x.Name)
                 .ToArray();
 
-            view.SetData(itemsSourse, new[] { itemsSourse.FirstOrDefault(x => x.Id == Settings.Subject?.Id) });
+            view.SetData(itemsSource, new[] { itemsSource.FirstOrDefault(x => x.Id == Settings.Subject?.Id) });
 
             view.BackNotification = () =>
             {

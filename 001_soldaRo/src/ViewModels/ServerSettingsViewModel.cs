@@ -234,7 +234,7 @@ namespace soldaRo.ViewModels
             }
         }
 
-        public Command CopuSettingsCommand
+        public Command CopySettingsCommand
         {
             get
             {

@@ -60,7 +60,7 @@ namespace soldaRo.ViewModels
         {
             Settings = new ApplicationSettingsModel
             {
-                Server = SettingsService.Instance.CereateDemoServerSettings(),
+                Server = SettingsService.Instance.CreateDemoServerSettings(),
                 LangCode = LocalizationService.Instance.CurrentLang
             };
             SettingsService.Instance.ApplicationSettings = Settings;

@@ -12,14 +12,14 @@ namespace soldaRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RatingChartView : ContentPage
     {
-        public RatingChartView(IList<RatingDetailItemModel> currentValues, IList<RatingDetailItemModel> previewsValues, RatingSettingsModel settings, DateRange dateRange)
+        public RatingChartView(IList<RatingDetailItemModel> currentValues, IList<RatingDetailItemModel> previewValues, RatingSettingsModel settings, DateRange dateRange)
         {
             InitializeComponent();
 
             BgImage.Opacity = SettingsService.Instance.GetBgOpacity();
             BgImage.Source = SettingsService.Instance.GetBgImage();
 
-            var vm = new RatingChartViewModel(currentValues, previewsValues, settings, dateRange);
+            var vm = new RatingChartViewModel(currentValues, previewValues, settings, dateRange);
             BindingContext = vm;
 
             var settingsBtn = new Grid

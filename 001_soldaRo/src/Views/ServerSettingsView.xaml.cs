@@ -36,7 +36,7 @@ namespace soldaRo.Views
             {
                 GestureRecognizers =
                 {
-                    new TapGestureRecognizer { Command = ViewModel.CopuSettingsCommand }
+                    new TapGestureRecognizer { Command = ViewModel.CopySettingsCommand }
                 },
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.End,

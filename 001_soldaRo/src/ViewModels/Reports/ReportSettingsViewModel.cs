@@ -37,7 +37,7 @@ namespace soldaRo.ViewModels.Reports
                 if (Equals(_settings, value)) return;
                 _settings = value;
                 FirePropertyChanged(nameof(ListOfGroups));
-                FirePropertyChanged(nameof(ListOfAggrigations));
+                FirePropertyChanged(nameof(ListOfAggregations));
                 FirePropertyChanged(nameof(ListOfFilters));
                 FirePropertyChanged(nameof(SelectParamsCommand));
                 FirePropertyChanged(nameof(SelectFiltersCommand));
@@ -55,7 +55,7 @@ namespace soldaRo.ViewModels.Reports
             }
         }
 
-        public string ListOfAggrigations
+        public string ListOfAggregations
         {
             get
             {
@@ -81,7 +81,7 @@ namespace soldaRo.ViewModels.Reports
                 var view = new ReportParamsView(Settings, p == "1");
                 view.BackNotification = () =>
                 {
-                    FirePropertyChanged(p == "1" ? nameof(ListOfGroups) : nameof(ListOfAggrigations));
+                    FirePropertyChanged(p == "1" ? nameof(ListOfGroups) : nameof(ListOfAggregations));
                 };
                 NavigationService.Instance.NavigationTo(view, false);
             });
@@ -117,7 +117,7 @@ namespace soldaRo.ViewModels.Reports
                             ? new List<FilterModel>()
                             : FilterService.CreateReportDefaultFilter();
                         FirePropertyChanged(nameof(ListOfGroups));
-                        FirePropertyChanged(nameof(ListOfAggrigations));
+                        FirePropertyChanged(nameof(ListOfAggregations));
                         FirePropertyChanged(nameof(ListOfFilters));
                     }
                     else if (Settings.ReportType != selected.ReportType)

@@ -97,8 +97,8 @@ namespace soldaRo.ViewModels.TelegramBot
             }
         }
 
-        TelegramBotObjctType _type;
-        public TelegramBotObjctType Type
+        TelegramBotObjectType _type;
+        public TelegramBotObjectType Type
         {
             get => _type;
             set
@@ -220,8 +220,8 @@ namespace soldaRo.ViewModels.TelegramBot
         {
             return Type switch
             {
-                TelegramBotObjctType.Indicator => settings.Indicators.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
-                TelegramBotObjctType.Rating => settings.Ratings.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
+                TelegramBotObjectType.Indicator => settings.Indicators.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
+                TelegramBotObjectType.Rating => settings.Ratings.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
                 _ => settings.Reports.FirstOrDefault(x => x.LinkObjectId == LinkObjectId),
             };
         }
@@ -229,8 +229,8 @@ namespace soldaRo.ViewModels.TelegramBot
         {
             return Type switch
             {
-                TelegramBotObjctType.Indicator => settings.IndicatorSchedules = schedules,
-                TelegramBotObjctType.Rating => settings.RatingSchedules = schedules,
+                TelegramBotObjectType.Indicator => settings.IndicatorSchedules = schedules,
+                TelegramBotObjectType.Rating => settings.RatingSchedules = schedules,
                 _ => settings.ReportSchedules = schedules,
             };
         }
@@ -238,8 +238,8 @@ namespace soldaRo.ViewModels.TelegramBot
         {
             return Type switch
             {
-                TelegramBotObjctType.Indicator => settings.Indicators,
-                TelegramBotObjctType.Rating => settings.Ratings,
+                TelegramBotObjectType.Indicator => settings.Indicators,
+                TelegramBotObjectType.Rating => settings.Ratings,
                 _ => settings.Reports,
             };
         }

@@ -147,7 +147,7 @@ namespace soldaRo.ViewModels.TelegramBot
                     LinkObjectId = indicator.Id,
                     Name = indicator.Title,
                     IsEnabled = itemSettings.IsEnabled,
-                    Type = TelegramBotObjctType.Indicator,
+                    Type = TelegramBotObjectType.Indicator,
                 });
             }
 
@@ -163,7 +163,7 @@ namespace soldaRo.ViewModels.TelegramBot
                     LinkObjectId = rating.Id,
                     Name = rating.Title,
                     IsEnabled = itemSettings.IsEnabled,
-                    Type = TelegramBotObjctType.Rating,
+                    Type = TelegramBotObjectType.Rating,
                 });
             }
 
@@ -179,7 +179,7 @@ namespace soldaRo.ViewModels.TelegramBot
                     LinkObjectId = report.Id,
                     Name = report.Title,
                     IsEnabled = itemSettings.IsEnabled,
-                    Type = TelegramBotObjctType.Report,
+                    Type = TelegramBotObjectType.Report,
                     HasTriggers = false,
                 });
             }
@@ -190,19 +190,19 @@ namespace soldaRo.ViewModels.TelegramBot
             };
             timerGroup.Add(new TelegramBotMetricGroupItemViewModel(settings.IndicatorSchedules, new TelegramBotTrigger[0])
             {
-                Type = TelegramBotObjctType.Indicator,
+                Type = TelegramBotObjectType.Indicator,
                 Name = LocalizationService.Instance.GetLocalization("tabBarIndicatorsName"),
                 CanChangeEnabled = false,
             });
             timerGroup.Add(new TelegramBotMetricGroupItemViewModel(settings.RatingSchedules, new TelegramBotTrigger[0])
             {
-                Type = TelegramBotObjctType.Rating,
+                Type = TelegramBotObjectType.Rating,
                 Name = LocalizationService.Instance.GetLocalization("tabBarRatingsName"),
                 CanChangeEnabled = false,
             });
             timerGroup.Add(new TelegramBotMetricGroupItemViewModel(settings.ReportSchedules, new TelegramBotTrigger[0])
             {
-                Type = TelegramBotObjctType.Report,
+                Type = TelegramBotObjectType.Report,
                 Name = LocalizationService.Instance.GetLocalization("wordOlapReport"),
                 CanChangeEnabled = false,
             });

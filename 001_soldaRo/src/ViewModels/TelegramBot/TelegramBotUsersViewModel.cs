@@ -83,7 +83,7 @@ namespace soldaRo.ViewModels.TelegramBot
             }
 
             var settings = SettingsService.Instance.ApplicationSettings.Server;
-            var curentServerHost = NetworkService.Instance.GetServerHost().TrimEnd('/');
+            var currentServerHost = NetworkService.Instance.GetServerHost().TrimEnd('/');
 
             var servers = new List<TelegramBotServer>();
 
@@ -96,8 +96,8 @@ namespace soldaRo.ViewModels.TelegramBot
                     TelegramId = x.TelegramId,
                     UserName = x.BRARATROUser,
                     IsCurrentUser = x.TelegramId == _telegramBotId,
-                    CanRemove = x.TelegramId == _telegramBotId || x.BRARATROServer == curentServerHost,
-                    IsCurrentServer = x.BRARATROServer == curentServerHost
+                    CanRemove = x.TelegramId == _telegramBotId || x.BRARATROServer == currentServerHost,
+                    IsCurrentServer = x.BRARATROServer == currentServerHost
                 }))
                 {
                     ServerName = group.First().Name,

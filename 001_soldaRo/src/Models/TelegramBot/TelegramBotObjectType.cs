@@ -1,6 +1,6 @@
 namespace soldaRo.Models.TelegramBot
 {
-    public enum TelegramBotObjctType
+    public enum TelegramBotObjectType
     {
         Indicator,
         Rating,
