@@ -187,14 +187,12 @@ namespace soldaRo.Services
 
         public static IList<FilterModel> GetIndicatorGlobalFilters()
         {
-            IList<FilterModel> filters = SettingsService.Instance.ApplicationSettings.Server.GlobalFilters ?? new FilterModel[0];
-            return filters;
+            return SettingsService.Instance.ApplicationSettings.Server.GlobalFilters ?? new FilterModel[0];
         }
 
         public static IList<FilterModel> GetRatingsGlobalFilters()
         {
-            IList<FilterModel> filters = SettingsService.Instance.ApplicationSettings.Server.GlobalRatingsFilters ?? new FilterModel[0];
-            return filters;
+            return SettingsService.Instance.ApplicationSettings.Server.GlobalRatingsFilters ?? new FilterModel[0];
         }
 
         public static void SaveGlobalFilters(IList<FilterModel> filters)
@@ -335,7 +333,7 @@ namespace soldaRo.Services
 
         public static IList<FilterModel> CreateReportDefaultFilter()
         {
-            FilterModel[] result = new FilterModel[]
+            return new FilterModel[]
             {
                 new FilterModel
                 {
@@ -358,8 +356,6 @@ namespace soldaRo.Services
                      Values = new FilterItemValueModel[]{ new FilterItemValueModel(null, null), new FilterItemValueModel(LocalizationService.Instance.GetLocalization("FALSE"), "FALSE") }
                  }
             };
-
-            return result;
         }
 
         public static Dictionary<string, OlapRequestFilterModel> CreateReportFilters(IList<FilterModel> filters)

@@ -204,9 +204,9 @@ namespace soldaRo.Services
             server.OlapColumns = new List<OlapFieldModel>();
             if (serverParam.ContainsKey("saleFields"))
             {
-                if (serverParam["saleFields"] is Dictionary<string, object> fields1)
+                if (serverParam["saleFields"] is Dictionary<string, object> saleFields)
                 {
-                    foreach (var item in fields1)
+                    foreach (var item in saleFields)
                     {
                         var field = (Dictionary<string, object>) item.Value;
                         server.OlapColumns.Add(CreateOlapField(item.Key, field));
@@ -217,9 +217,9 @@ namespace soldaRo.Services
             server.OlapDeliveryColumns = new List<OlapFieldModel>();
             if (serverParam.ContainsKey("deliveryFields"))
             {
-                if (serverParam["deliveryFields"] is Dictionary<string, object> fields2)
+                if (serverParam["deliveryFields"] is Dictionary<string, object> deliveryFields)
                 {
-                    foreach (var item in fields2)
+                    foreach (var item in deliveryFields)
                     {
                         var field = (Dictionary<string, object>) item.Value;
                         server.OlapDeliveryColumns.Add(CreateOlapField(item.Key, field));
@@ -230,9 +230,9 @@ namespace soldaRo.Services
             server.OlapTransactionsColumns = new List<OlapFieldModel>();
             if (serverParam.ContainsKey("provodkiFields"))
             {
-                if (serverParam["provodkiFields"] is Dictionary<string, object> fields3)
+                if (serverParam["provodkiFields"] is Dictionary<string, object> transactionFields)
                 {
-                    foreach (var item in fields3)
+                    foreach (var item in transactionFields)
                     {
                         var field = (Dictionary<string, object>) item.Value;
                         server.OlapTransactionsColumns.Add(CreateOlapField(item.Key, field));
@@ -315,32 +315,32 @@ namespace soldaRo.Services
                     var alternateWaiterName = server.OlapColumns?.Any(x => x.Id == "WaiterName") == true;
 
                     var index = 1;
-                    foreach (Dictionary<string, object> indicator in rates)
+                    foreach (Dictionary<string, object> rating in rates)
                     {
                         var model = new RatingSettingsModel
                         {
                             Id = Guid.NewGuid(),
                             Order = index,
-                            Title = indicator["nameOfRate"].ToString()
+                            Title = rating["nameOfRate"].ToString()
                         };
 
-                        var id = ((IList<object>) indicator["agrId"])[0].ToString();
+                        var id = ((IList<object>) rating["agrId"])[0].ToString();
                         model.Param = new OlapFieldModel
                         {
                             Id = id,
                             Name = server.OlapColumns.First(x => x.Id == id).Name
                         };
 
-                        id = ((IList<object>) indicator["groupId"]).Last().ToString();
+                        id = ((IList<object>) rating["groupId"]).Last().ToString();
                         model.Subject = new OlapFieldModel
                         {
                             Id = id,
                             Name = server.OlapColumns.First(x => x.Id == id).Name
                         };
 
-                        if (indicator.ContainsKey("localFilter"))
+                        if (rating.ContainsKey("localFilter"))
                         {
-                            model.Filters = FillLocalFilters(indicator["localFilter"] as Dictionary<string, object>,
+                            model.Filters = FillLocalFilters(rating["localFilter"] as Dictionary<string, object>,
                                                              alternateWaiterName);
                         }
 
@@ -369,20 +369,20 @@ namespace soldaRo.Services
                             default: return server.OlapTransactionsColumns;
                         }
                     };
-                    foreach (Dictionary<string, object> indicator in reports)
+                    foreach (Dictionary<string, object> report in reports)
                     {
                         var model = new ReportSettingsModel
                         {
                             Id = Guid.NewGuid(),
                             Order = index,
-                            Title = indicator["reportName"].ToString(),
-                            ReportType = (OlapReportType) indicator["olapTypeIndex"],
+                            Title = report["reportName"].ToString(),
+                            ReportType = (OlapReportType) report["olapTypeIndex"],
                             Summary = new List<ReportFieldWrapper>(),
                             Groups = new List<ReportFieldWrapper>()
                         };
 
                         var subIndex = 1;
-                        foreach (var item in ((IList<object>) indicator["agrArray"]).Select(x => x.ToString()))
+                        foreach (var item in ((IList<object>) report["agrArray"]).Select(x => x.ToString()))
                         {
                             model.Summary.Add(new ReportFieldWrapper
                             {
@@ -394,7 +394,7 @@ namespace soldaRo.Services
                         }
 
                         subIndex = 1;
-                        foreach (var item in ((IList<object>) indicator["groupArray"]).Select(x => x.ToString()))
+                        foreach (var item in ((IList<object>) report["groupArray"]).Select(x => x.ToString()))
                         {
                             model.Groups.Add(new ReportFieldWrapper
                             {
@@ -406,7 +406,7 @@ namespace soldaRo.Services
                         }
 
                         model.Filters = new List<FilterModel>();
-                        foreach (var item in (Dictionary<string, object>) indicator["filters"])
+                        foreach (var item in (Dictionary<string, object>) report["filters"])
                         {
                             var filter = (Dictionary<string, object>) item.Value;
                             model.Filters.Add(new FilterModel
@@ -524,7 +524,7 @@ namespace soldaRo.Services
 
         private static OlapFieldModel CreateOlapField(string key, Dictionary<string, object> field)
         {
-            var fieldModel = new OlapFieldModel
+            return new OlapFieldModel
             {
                 Id = key,
                 IsAggregation = bool.Parse(field["aggregationAllowed"].ToString()),
@@ -534,8 +534,6 @@ namespace soldaRo.Services
                 IsFiltering = bool.Parse(field["filteringAllowed"].ToString()),
                 Type = field["type"].ToString()
             };
-
-            return fieldModel;
         }
 
         private static IList<FilterItemValueModel> CreateFilterItemValue(IList<object> filterValues, int index)

@@ -32,15 +32,15 @@ namespace soldaRo.Services
             NavigationPage.SetHasBackButton(navigationTo, false);
             NavigationPage.SetHasNavigationBar(navigationTo, false);
 
-            if (!(masterDetail.Detail is NavigationPage page1))
+            if (!(masterDetail.Detail is NavigationPage navigationPage))
             {
                 masterDetail.Detail = new NavigationPage(navigationTo);
             }
             else
             {
-                if (page1.CurrentPage.GetType() != navigationTo.GetType())
+                if (navigationPage.CurrentPage.GetType() != navigationTo.GetType())
                 {
-                    await page1.PushAsync(navigationTo, true);
+                    await navigationPage.PushAsync(navigationTo, true);
                 }
             }
         }

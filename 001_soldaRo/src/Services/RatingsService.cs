@@ -103,10 +103,10 @@ namespace soldaRo.Services
                     ratingsFilters.Add("HourClose", FilterService.CreateFilter(hours, false, false, true));
                 }
             }
-            var pd = datePeriod.GetPreviewPeriod();
+            var previewPeriod = datePeriod.GetPreviewPeriod();
             if (SettingsService.Instance.ApplicationSettings.CompareWithLastYear)
-                pd = datePeriod.GetPreviewYear();
-            var previewTask = OlapService.Instance.GetOlapReportAsync(pd, new[] { settings.Param.Id },
+                previewPeriod = datePeriod.GetPreviewYear();
+            var previewTask = OlapService.Instance.GetOlapReportAsync(previewPeriod, new[] { settings.Param.Id },
                     new[] { settings.Subject.Id }, null, ratingsFilters, OlapReportType.SALES)
                 .ContinueWith(x => previewResult = x.Result);
             await Task.WhenAll(task, previewTask);
@@ -141,24 +141,24 @@ namespace soldaRo.Services
                     return x;
                 });
 
-            List<RatingDetailItemModel> resultItems, resultItems2;
+            List<RatingDetailItemModel> resultItems, previewResultItems;
             if (displaySettings.SortByDesc)
             {
                 resultItems = items.OrderByDescending(x => x.Value).ToList();
-                resultItems2 = previewItems.OrderByDescending(x => x.Value).ToList();
+                previewResultItems = previewItems.OrderByDescending(x => x.Value).ToList();
             }
             else
             {
                 resultItems = items.OrderBy(x => x.Value).ToList();
-                resultItems2 = previewItems.OrderBy(x => x.Value).ToList();
+                previewResultItems = previewItems.OrderBy(x => x.Value).ToList();
             }
 
 
-            if (resultItems2.Count > resultItems.Count)
+            if (previewResultItems.Count > resultItems.Count)
             {
                 var defItems =
-                    new RatingDetailItemModel[resultItems2.Count - resultItems.Count];
-                for (var i = 0; i < resultItems2.Count - resultItems.Count; i++)
+                    new RatingDetailItemModel[previewResultItems.Count - resultItems.Count];
+                for (var i = 0; i < previewResultItems.Count - resultItems.Count; i++)
                 {
                     defItems[i] = new RatingDetailItemModel();
                 }
@@ -166,17 +166,17 @@ namespace soldaRo.Services
 
                 resultItems.AddRange(defItems);
             }
-            else if (resultItems2.Count < resultItems.Count)
+            else if (previewResultItems.Count < resultItems.Count)
             {
                 var defItems =
-                    new RatingDetailItemModel[resultItems.Count - resultItems2.Count];
-                for (var i = 0; i < resultItems.Count - resultItems2.Count; i++)
+                    new RatingDetailItemModel[resultItems.Count - previewResultItems.Count];
+                for (var i = 0; i < resultItems.Count - previewResultItems.Count; i++)
                       defItems[i] = new RatingDetailItemModel();
             
-                resultItems2.AddRange(defItems);
+                previewResultItems.AddRange(defItems);
             }
 
-            void CheckFields(IList<RatingDetailItemModel> ratingItems)
+            void FillPercents(IList<RatingDetailItemModel> ratingItems)
             {
                 if (ratingItems.Count == 0 || settings.Param.IsPercent)
                     return;
@@ -188,14 +188,14 @@ namespace soldaRo.Services
                 }
             }
 
-            CheckFields(resultItems);
-            CheckFields(resultItems2);
+            FillPercents(resultItems);
+            FillPercents(previewResultItems);
 
             return new List<IList<RatingDetailItemModel>>
             {
                 resultItems ??
                 new List<RatingDetailItemModel>(),
-                resultItems2 ??
+                previewResultItems ??
                 new List<RatingDetailItemModel>()
             };
         }

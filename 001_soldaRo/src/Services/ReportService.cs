@@ -64,19 +64,6 @@ namespace soldaRo.Services
 
         public static IList<ReportSettingsModel> CreateDemoReports()
         {
-            List<string> codes = new string[]
-            {
-                         LocalizationService.Instance.GetLocalization("OLAP1"),
-                         LocalizationService.Instance.GetLocalization("OLAP2"),
-                         LocalizationService.Instance.GetLocalization("OLAP3"),
-                         LocalizationService.Instance.GetLocalization("OLAP4"),
-                         LocalizationService.Instance.GetLocalization("OLAP5"),
-                         LocalizationService.Instance.GetLocalization("OLAP6"),
-                         LocalizationService.Instance.GetLocalization("OLAP7"),
-                         LocalizationService.Instance.GetLocalization("OLAP8"),
-                         LocalizationService.Instance.GetLocalization("OLAP9"),
-            }.ToList();
-
             var reports = new List<ReportSettingsModel>();
 
             var settings = new ReportSettingsModel
@@ -207,8 +194,8 @@ namespace soldaRo.Services
             reports.Add(settings);
 
             #region ChangePrice
-            List<FilterModel> filter = CreateDefaultDemoReportFilters().ToList();
-            filter.Add(new FilterModel
+            List<FilterModel> filters = CreateDefaultDemoReportFilters().ToList();
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapColumns.FirstOrDefault(x => x.Id == "DishName")?.Name,
                 ParamName = "DishName",
@@ -216,7 +203,7 @@ namespace soldaRo.Services
                 Values = new FilterItemValueModel[] { }
             });
 
-            filter.Add(new FilterModel
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapColumns.FirstOrDefault(x => x.Id == "DishType")?.Name,
                 ParamName = "DishType",
@@ -242,7 +229,7 @@ namespace soldaRo.Services
                     new ReportFieldWrapper { Id = Guid.NewGuid(), Order = 2, Field = SettingsService.Instance.ApplicationSettings.Server.OlapColumns.FirstOrDefault(x => x.Id == "OpenDate.Typed") }
                  },
 
-                Filters = filter,
+                Filters = filters,
 
                 ReportType = OlapReportType.SALES,
                 Order = 6,
@@ -310,8 +297,8 @@ namespace soldaRo.Services
 
             #region Delivery
 
-            filter = CreateDefaultDemoReportFilters().ToList();
-            filter.Add(new FilterModel
+            filters = CreateDefaultDemoReportFilters().ToList();
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapDeliveryColumns.FirstOrDefault(x => x.Id == "Delivery.City")?.Name,
                 ParamName = "Delivery.City",
@@ -319,7 +306,7 @@ namespace soldaRo.Services
                 Values = new FilterItemValueModel[] { }
             });
 
-            filter.Add(new FilterModel
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapDeliveryColumns.FirstOrDefault(x => x.Id == "Delivery.IsDelivery")?.Name,
                 ParamName = "Delivery.IsDelivery",
@@ -345,7 +332,7 @@ namespace soldaRo.Services
                      new ReportFieldWrapper { Id = Guid.NewGuid(), Order = 4, Field = SettingsService.Instance.ApplicationSettings.Server.OlapDeliveryColumns.FirstOrDefault(x => x.Id == "DishName") }
                  },
 
-                Filters = filter,
+                Filters = filters,
 
                 ReportType = OlapReportType.DELIVERIES,
                 Order = 9,
@@ -361,10 +348,10 @@ namespace soldaRo.Services
 
         private static IList<FilterModel> CreateDefaultDemoReportFilters(bool isAdd = false)
         {
-            List<FilterModel> filter = FilterService.CreateReportDefaultFilter().ToList();
+            List<FilterModel> filters = FilterService.CreateReportDefaultFilter().ToList();
 
             if (isAdd)
-                filter.Add(new FilterModel
+                filters.Add(new FilterModel
                 {
                     Code = SettingsService.Instance.ApplicationSettings.Server.OlapColumns.FirstOrDefault(x => x.Id == "PayTypes.IsPrintCheque")?.Name,
                     ParamName = "PayTypes.IsPrintCheque",
@@ -372,14 +359,14 @@ namespace soldaRo.Services
                     Values = new FilterItemValueModel[] { new FilterItemValueModel(LocalizationService.Instance.GetLocalization("FISCAL"), "FISCAL") }
                 });
 
-            return filter;
+            return filters;
         }
 
         private static IList<FilterModel> CreateTransactionDefaultDemoReportFilters(bool isAdd = false)
         {
-            List<FilterModel> filter = new List<FilterModel>();
+            List<FilterModel> filters = new List<FilterModel>();
 
-            filter.Add(new FilterModel
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapTransactionsColumns.FirstOrDefault(x => x.Id == "Account.StoreOrAccount")?.Name,
                 ParamName = "Account.StoreOrAccount",
@@ -387,7 +374,7 @@ namespace soldaRo.Services
                 Values = new FilterItemValueModel[] { new FilterItemValueModel(LocalizationService.Instance.GetLocalization("STORE"), "STORE") }
             });
 
-            filter.Add(new FilterModel
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapTransactionsColumns.FirstOrDefault(x => x.Id == "Counteragent.Name")?.Name,
                 ParamName = "Counteragent.Name",
@@ -395,7 +382,7 @@ namespace soldaRo.Services
                 Values = new FilterItemValueModel[] { }
             });
 
-            filter.Add(new FilterModel
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapTransactionsColumns.FirstOrDefault(x => x.Id == "Product.Name")?.Name,
                 ParamName = "Product.Name",
@@ -403,7 +390,7 @@ namespace soldaRo.Services
                 Values = new FilterItemValueModel[] { }
             });
 
-            filter.Add(new FilterModel
+            filters.Add(new FilterModel
             {
                 Code = SettingsService.Instance.ApplicationSettings.Server.OlapTransactionsColumns.FirstOrDefault(x => x.Id == "TransactionType")?.Name,
                 ParamName = "TransactionType",
@@ -412,7 +399,7 @@ namespace soldaRo.Services
             });
 
             if (isAdd)
-                filter.Add(new FilterModel
+                filters.Add(new FilterModel
                 {
                     Code = SettingsService.Instance.ApplicationSettings.Server.OlapTransactionsColumns.FirstOrDefault(x => x.Id == "Store")?.Name,
                     ParamName = "Store",
@@ -420,7 +407,7 @@ namespace soldaRo.Services
                     Values = new FilterItemValueModel[] { }
                 });
 
-            return filter;
+            return filters;
         }
     }
 }

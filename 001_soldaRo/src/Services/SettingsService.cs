@@ -12,8 +12,8 @@ namespace soldaRo.Services
     public class SettingsService
     {
         private static SettingsService _instance;
-        private const string ChartSettings = "ChartSettings";
-        private const string RatingsSettings = "RatingsDisplaySettings";
+        private const string ChartSettingsKey = "ChartSettings";
+        private const string RatingsSettingsKey = "RatingsDisplaySettings";
         private const string ApplicationSettingsKey = "ApplicationSettings";
         private const string ServerSettingsKey = "ServerSettings";
         public const string DefaultCurrentValueColor = "#81c7f8";
@@ -120,26 +120,26 @@ namespace soldaRo.Services
 
         public ChartSettingsModel GetChartSettings()
         {
-            var data = Preferences.Get(ChartSettings, string.Empty);
+            var data = Preferences.Get(ChartSettingsKey, string.Empty);
 
             return string.IsNullOrEmpty(data) ? new ChartSettingsModel() : JsonConvert.DeserializeObject<ChartSettingsModel>(data);
 
         }
         public void SaveChartSettings(ChartSettingsModel settings)
         {
-            Preferences.Set(ChartSettings, JsonConvert.SerializeObject(settings));
+            Preferences.Set(ChartSettingsKey, JsonConvert.SerializeObject(settings));
         }
 
         public RatingDisplaySettingsModel GetRatingDisplaySettings()
         {
-            var data = Preferences.Get(RatingsSettings, string.Empty);
+            var data = Preferences.Get(RatingsSettingsKey, string.Empty);
 
             return string.IsNullOrEmpty(data) ? new RatingDisplaySettingsModel() : JsonConvert.DeserializeObject<RatingDisplaySettingsModel>(data);
         }
 
         public void SaveRatingDisplaySettings(RatingDisplaySettingsModel settings)
         {
-            Preferences.Set(RatingsSettings, JsonConvert.SerializeObject(settings));
+            Preferences.Set(RatingsSettingsKey, JsonConvert.SerializeObject(settings));
         }
 
         public void SaveApplicationSettings(ApplicationSettingsModel model)
@@ -175,16 +175,16 @@ namespace soldaRo.Services
 
             var items = GetListServerSettings();
 
-            bool flag = false;
+            bool found = false;
             foreach (var x in items)
             {
                 if (x.Id == model.Id)
                 {
                     x.Map(model);
-                    flag = true;
+                    found = true;
                 }
             }
-            if (!flag)
+            if (!found)
             {
                 items = items.ToList();
                 if (Guid.Empty == model.Id)
@@ -237,10 +237,10 @@ namespace soldaRo.Services
         {
             var items = GetListServerSettings();
 
-            var s = items.FirstOrDefault(x => x.Id == settings?.Id);
-            if (s != null)
+            var existing = items.FirstOrDefault(x => x.Id == settings?.Id);
+            if (existing != null)
             {
-                items.Remove(s);
+                items.Remove(existing);
                 Preferences.Set(ServerSettingsKey, JsonConvert.SerializeObject(items));
             }
 
@@ -248,28 +248,28 @@ namespace soldaRo.Services
 
         public void ApplyStyle()
         {
-            var ss = GetApplicationSettings();
-            if (ss?.Server != null)
+            var appSettings = GetApplicationSettings();
+            if (appSettings?.Server != null)
             {
                 var setter = (Application.Current.Resources["IndicatorPreviewPeriod"] as Style)
                 .Setters.FirstOrDefault(x => x.Property == Label.TextColorProperty);
                 if (setter != null)
-                    setter.Value = Color.FromHex(ss.Server.PreviewColor ?? SettingsService.DefaultPreviewValueColor);
+                    setter.Value = Color.FromHex(appSettings.Server.PreviewColor ?? SettingsService.DefaultPreviewValueColor);
 
                 setter = (Application.Current.Resources["IndicatorCurrentPeriod"] as Style)
                 .Setters.FirstOrDefault(x => x.Property == Label.TextColorProperty);
                 if (setter != null)
-                    setter.Value = Color.FromHex(ss.Server.CurrentColor ?? SettingsService.DefaultCurrentValueColor);
+                    setter.Value = Color.FromHex(appSettings.Server.CurrentColor ?? SettingsService.DefaultCurrentValueColor);
 
                 setter = (Application.Current.Resources["ProgressPreviewPeriod"] as Style)
                 .Setters.FirstOrDefault(x => x.Property == ProgressBar.ProgressColorProperty);
                 if (setter != null)
-                    setter.Value = Color.FromHex(ss.Server.PreviewColor ?? SettingsService.DefaultPreviewValueColor);
+                    setter.Value = Color.FromHex(appSettings.Server.PreviewColor ?? SettingsService.DefaultPreviewValueColor);
 
                 setter = (Application.Current.Resources["ProgressCurrentPeriod"] as Style)
                 .Setters.FirstOrDefault(x => x.Property == ProgressBar.ProgressColorProperty);
                 if (setter != null)
-                    setter.Value = Color.FromHex(ss.Server.CurrentColor ?? SettingsService.DefaultCurrentValueColor);
+                    setter.Value = Color.FromHex(appSettings.Server.CurrentColor ?? SettingsService.DefaultCurrentValueColor);
             }
         }
 
@@ -301,16 +301,16 @@ namespace soldaRo.Services
             }
             await NetworkService.Instance.GetLicenseInfoAsync();
 
-           var task = NetworkService.Instance.GetNomenklaturaAsync().ContinueWith(r => Instance.ApplicationSettings.Server.Nomenklature = r.Result);
-            var task1 = OlapService.Instance.GetOlapColumnsAsync(Models.OlapReport.OlapReportType.SALES).ContinueWith(r =>
+           var nomenklaturaTask = NetworkService.Instance.GetNomenklaturaAsync().ContinueWith(r => Instance.ApplicationSettings.Server.Nomenklature = r.Result);
+            var salesColumnsTask = OlapService.Instance.GetOlapColumnsAsync(Models.OlapReport.OlapReportType.SALES).ContinueWith(r =>
             {
                 ApplicationSettings.Server.OlapColumns = r.Result;
                 ApplicationSettings.Server.OlapFilterValues = Task.Run(() => { return OlapService.Instance.GetOlapFiltersAsync(r.Result); }).GetAwaiter().GetResult();
             });
-            var task11 = OlapService.Instance.GetOlapColumnsAsync(Models.OlapReport.OlapReportType.DELIVERIES).ContinueWith(r => { ApplicationSettings.Server.OlapDeliveryColumns = r.Result; });
-            var task12 = OlapService.Instance.GetOlapColumnsAsync(Models.OlapReport.OlapReportType.TRANSACTIONS).ContinueWith(r => { ApplicationSettings.Server.OlapTransactionsColumns = r.Result; });
+            var deliveryColumnsTask = OlapService.Instance.GetOlapColumnsAsync(Models.OlapReport.OlapReportType.DELIVERIES).ContinueWith(r => { ApplicationSettings.Server.OlapDeliveryColumns = r.Result; });
+            var transactionsColumnsTask = OlapService.Instance.GetOlapColumnsAsync(Models.OlapReport.OlapReportType.TRANSACTIONS).ContinueWith(r => { ApplicationSettings.Server.OlapTransactionsColumns = r.Result; });
 
-            await Task.WhenAll(task, task1, task11, task12);
+            await Task.WhenAll(nomenklaturaTask, salesColumnsTask, deliveryColumnsTask, transactionsColumnsTask);
 
             var server = ApplicationSettings.Server;
 
@@ -324,17 +324,17 @@ namespace soldaRo.Services
                             item.Values = item.Values.Select(x => new FilterItemValueModel(LocalizationService.Instance.GetLocalization(x.Code), x.Code)).ToArray();
                 }
                 
-                var onlineItem = server.GlobalFilters.FirstOrDefault(x=>x.Code == "wordOrderStorned");
-                if (onlineItem != null)
+                var stornedFilter = server.GlobalFilters.FirstOrDefault(x=>x.Code == "wordOrderStorned");
+                if (stornedFilter != null)
                 {
 
-                    var contains = onlineItem.Values.FirstOrDefault(x => x.Value == null);
+                    var emptyValue = stornedFilter.Values.FirstOrDefault(x => x.Value == null);
 
-                    if (contains == null)
+                    if (emptyValue == null)
                     {
-                        var arr = onlineItem.Values.ToList();
+                        var arr = stornedFilter.Values.ToList();
                         arr.Add(new FilterItemValueModel(null, null));
-                        onlineItem.Values = arr.ToArray();
+                        stornedFilter.Values = arr.ToArray();
                     }
                 }
             }

@@ -278,8 +278,7 @@ namespace soldaRo.Services
 
                     if (double.TryParse(triggerValue, NumberStyles.Float, CultureInfo.InvariantCulture, out double triggerRaw) && triggerRaw > 1)
                     {
-                        var triggerPercent = triggerRaw / 100;
-                        triggerValue = triggerPercent.ToString();
+                        triggerValue = (triggerRaw / 100).ToString();
                     }
                 }
 
