@@ -17,7 +17,7 @@ namespace soldaRo.Controls
                     return;
 
                 SetValue(DisplayPreviewPeriodProperty, value);
-                PreviewPeriodText.IsVisible = value ? false : true;
+                PreviewPeriodText.IsVisible = !value;
                 OnPropertyChanged(nameof(NotDisplayPreviewPeriod));
             }
         }

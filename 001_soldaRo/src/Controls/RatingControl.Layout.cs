@@ -185,7 +185,7 @@ namespace soldaRo.Controls
             Grid.SetColumn(grid, column);
 
             var titleLabel = CreatePeriodLabel(styleKey);
-            titleLabel.Text = (string)((IMarkupExtension)new TranslateExtension { Text = titleKey }).ProvideValue(null);
+            titleLabel.Text = (string)new TranslateExtension { Text = titleKey }.ProvideValue(null);
             Grid.SetColumnSpan(titleLabel, 2);
             grid.Children.Add(titleLabel);
 

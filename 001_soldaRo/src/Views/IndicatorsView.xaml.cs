@@ -17,12 +17,12 @@ namespace soldaRo.Views
 
             BgImage.Opacity = SettingsService.Instance.GetBgOpacity();
             BgImage.Source = SettingsService.Instance.GetBgImage();
-            _vm = new IndicatorsViewModel() { ToTopCollection = new Action(() => { IndicatorList.ScrollTo(0, -1, ScrollToPosition.MakeVisible, true); })};
+            _vm = new IndicatorsViewModel() { ToTopCollection = () => { IndicatorList.ScrollTo(0, -1, ScrollToPosition.MakeVisible, true); }};
             BindingContext = _vm;
 
-            Grid ToggleFilterHistory = new Grid() { VerticalOptions = LayoutOptions.Fill, HorizontalOptions = LayoutOptions.End , WidthRequest = 30};
-            ToggleFilterHistory.GestureRecognizers.Add(new TapGestureRecognizer() { Command = _vm.IndicatorViewSettingsCommand });
-            ToggleFilterHistory.Children.Add(new FFImageLoading.Svg.Forms.SvgCachedImage()
+            Grid settingsButton = new Grid() { VerticalOptions = LayoutOptions.Fill, HorizontalOptions = LayoutOptions.End , WidthRequest = 30};
+            settingsButton.GestureRecognizers.Add(new TapGestureRecognizer() { Command = _vm.IndicatorViewSettingsCommand });
+            settingsButton.Children.Add(new FFImageLoading.Svg.Forms.SvgCachedImage()
             {
                 ReplaceStringMap = new System.Collections.Generic.Dictionary<string, string> { { "icon_color", "#e1e1e1" } },
                 Source = FFImageLoading.Svg.Forms.SvgImageSource.FromResource("soldaRo.Resources.Svg.settings.svg"),
@@ -30,11 +30,11 @@ namespace soldaRo.Views
                 VerticalOptions = LayoutOptions.Center,
                 HeightRequest = 20
             });
-            Menu.ActionButtons.Children.Add(ToggleFilterHistory);
+            Menu.ActionButtons.Children.Add(settingsButton);
             
-            Grid FilterHistory = new Grid() { VerticalOptions = LayoutOptions.Fill, HorizontalOptions = LayoutOptions.End, WidthRequest = 30 };
-            FilterHistory.GestureRecognizers.Add(new TapGestureRecognizer() { Command = _vm.FiltersCommand });
-            FilterHistory.Children.Add(new FFImageLoading.Svg.Forms.SvgCachedImage()
+            Grid filtersButton = new Grid() { VerticalOptions = LayoutOptions.Fill, HorizontalOptions = LayoutOptions.End, WidthRequest = 30 };
+            filtersButton.GestureRecognizers.Add(new TapGestureRecognizer() { Command = _vm.FiltersCommand });
+            filtersButton.Children.Add(new FFImageLoading.Svg.Forms.SvgCachedImage()
             {
                 ReplaceStringMap = new System.Collections.Generic.Dictionary<string, string> { { "icon_color", "#e1e1e1" } },
                 Source = FFImageLoading.Svg.Forms.SvgImageSource.FromResource("soldaRo.Resources.Svg.filter.svg"),
@@ -42,7 +42,7 @@ namespace soldaRo.Views
                 VerticalOptions = LayoutOptions.Center,
                 HeightRequest = 20
             });
-            Menu.ActionButtons.Children.Add(FilterHistory);
+            Menu.ActionButtons.Children.Add(filtersButton);
 
             Grid AddIndicator = new Grid() { VerticalOptions = LayoutOptions.Fill, HorizontalOptions = LayoutOptions.End, WidthRequest = 30 };
             AddIndicator.GestureRecognizers.Add(new TapGestureRecognizer() { Command = _vm.AddIndicatorCommand });

@@ -9,7 +9,7 @@ namespace soldaRo.Views
     public partial class ListServerSettingsView : HasBackNotificationPage
     {
         private ListServerSettingsViewModel _viewModel;
-        public new ListServerSettingsViewModel ViewModel
+        public ListServerSettingsViewModel ViewModel
         {
             get => _viewModel;
             set

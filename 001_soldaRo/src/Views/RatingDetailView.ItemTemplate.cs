@@ -9,7 +9,7 @@ namespace soldaRo.Views
     {
         private void CreateItemTemplate()
         {
-            var dt = new DataTemplate(() =>
+            ListItems.ItemTemplate = new DataTemplate(() =>
             {
                 var emptyTextConverter = (Resources.TryGetValue("EmptyText", out var pageConverter)
                     ? pageConverter
@@ -35,15 +35,15 @@ namespace soldaRo.Views
                 namesGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
                 namesGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
 
-                var singleNameLabel = new Label();
-                singleNameLabel.SetBinding(Label.TextProperty,
+                var currentNameLabel = new Label();
+                currentNameLabel.SetBinding(Label.TextProperty,
                 new Binding("Current.Name",
                 converter: emptyTextConverter,
                 converterParameter: "wordNoData"));
-                singleNameLabel.FontSize = Device.GetNamedSize(NamedSize.Small, singleNameLabel);
-                singleNameLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorCurrentPeriod");
+                currentNameLabel.FontSize = Device.GetNamedSize(NamedSize.Small, currentNameLabel);
+                currentNameLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorCurrentPeriod");
 
-                namesGrid.Children.Add(singleNameLabel);
+                namesGrid.Children.Add(currentNameLabel);
 
                 //indicator cells
                 var indicatorGrid = new Grid { RowSpacing = 0 };
@@ -105,16 +105,16 @@ namespace soldaRo.Views
                 previewNameLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorPreviewPeriod");
                 columnIndicatorGrid.Children.Add(previewNameLabel);
 
-                var multiplePercentIndicatorValueLabel = new Label();
-                multiplePercentIndicatorValueLabel.SetBinding(Label.TextProperty,
+                var previewPercentIndicatorValueLabel = new Label();
+                previewPercentIndicatorValueLabel.SetBinding(Label.TextProperty,
                 new Binding("Preview.Percent",
                 stringFormat: "{0:N2}%",
                 converter: emptyTextConverter,
                 converterParameter: "wordNoData"));
-                multiplePercentIndicatorValueLabel.LineBreakMode = LineBreakMode.NoWrap;
-                multiplePercentIndicatorValueLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
-                multiplePercentIndicatorValueLabel.FontSize = Device.GetNamedSize(NamedSize.Small, multiplePercentIndicatorValueLabel);
-                multiplePercentIndicatorValueLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorPreviewPeriod");
+                previewPercentIndicatorValueLabel.LineBreakMode = LineBreakMode.NoWrap;
+                previewPercentIndicatorValueLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
+                previewPercentIndicatorValueLabel.FontSize = Device.GetNamedSize(NamedSize.Small, previewPercentIndicatorValueLabel);
+                previewPercentIndicatorValueLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorPreviewPeriod");
 
                 var previewIndicatorValueLabel = new Label();
                 previewIndicatorValueLabel.SetBinding(Label.TextProperty,
@@ -125,13 +125,13 @@ namespace soldaRo.Views
                 previewIndicatorValueLabel.SetDynamicResource(VisualElement.StyleProperty, "IndicatorPreviewPeriod");
                 previewIndicatorValueLabel.SetValue(Grid.ColumnProperty, 1);
 
-                var multipleProgressIndicator = new ProgressBar();
-                multipleProgressIndicator.SetValue(Grid.ColumnSpanProperty, 2);
-                multipleProgressIndicator.SetValue(Grid.RowProperty, 1);
-                multipleProgressIndicator.SetBinding(ProgressBar.ProgressProperty,
+                var previewProgressIndicator = new ProgressBar();
+                previewProgressIndicator.SetValue(Grid.ColumnSpanProperty, 2);
+                previewProgressIndicator.SetValue(Grid.RowProperty, 1);
+                previewProgressIndicator.SetBinding(ProgressBar.ProgressProperty,
                 new Binding("Preview.Progress"));
-                multipleProgressIndicator.SetDynamicResource(VisualElement.StyleProperty, "ProgressPreviewPeriod");
-                multipleProgressIndicator.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
+                previewProgressIndicator.SetDynamicResource(VisualElement.StyleProperty, "ProgressPreviewPeriod");
+                previewProgressIndicator.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.VisiblePercent", source: ListItems));
 
                 var columnGrid = new Grid { RowSpacing = 0 };
                 columnGrid.SetValue(Grid.RowProperty, 1);
@@ -139,15 +139,14 @@ namespace soldaRo.Views
                 columnGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) });
                 columnGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
                 columnGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
-                columnGrid.Children.Add(multiplePercentIndicatorValueLabel);
+                columnGrid.Children.Add(previewPercentIndicatorValueLabel);
                 columnGrid.Children.Add(previewIndicatorValueLabel);
-                columnGrid.Children.Add(multipleProgressIndicator);
+                columnGrid.Children.Add(previewProgressIndicator);
                 columnIndicatorGrid.Children.Add(columnGrid);
                 grid.Children.Add(columnIndicatorGrid);
 
                 return new ViewCell { View = grid };
             });
-            ListItems.ItemTemplate = dt;
         }
     }
 }

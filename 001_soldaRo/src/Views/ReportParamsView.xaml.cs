@@ -8,13 +8,13 @@ namespace soldaRo.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ReportParamsView : HasBackNotificationPage
 	{
-		ReportParamsViewModel zn;
+		ReportParamsViewModel _viewModel;
 		public ReportParamsViewModel ViewModel {
-			get => zn;
+			get => _viewModel;
 			set {
-				if (Equals (zn, value))
+				if (Equals (_viewModel, value))
 					return;
-				zn = value;
+				_viewModel = value;
 				OnPropertyChanged ();
 			}
 		}

@@ -9,7 +9,6 @@ using soldaRo.ViewModels.Reports;
 using soldaRo.Models.Report;
 using soldaRo.Models;
 using soldaRo.Converters;
-using soldaRo.Models;
 
 namespace soldaRo.Views
 {

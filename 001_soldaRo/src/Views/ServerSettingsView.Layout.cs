@@ -145,7 +145,7 @@ namespace soldaRo.Views
 
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static Label CreateSectionTitle(string key, NamedSize size)

@@ -68,7 +68,7 @@ namespace soldaRo.Views
                 {
                     new SvgCachedImage
                     {
-                        ReplaceStringMap = new           System.Collections.Generic.Dictionary<string, string>{{ "icon_color", "#e1e1e1" }}, 
+                        ReplaceStringMap = new System.Collections.Generic.Dictionary<string, string>{{ "icon_color", "#e1e1e1" }}, 
                         Source = SvgImageSource.FromResource("soldaRo.Resources.Svg.trash.svg"), 
                         HorizontalOptions = LayoutOptions.Center, 
                         VerticalOptions = LayoutOptions.Center, 

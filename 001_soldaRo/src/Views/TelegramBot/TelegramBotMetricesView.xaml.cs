@@ -1,5 +1,4 @@
 using soldaRo.ViewModels.TelegramBot;
-using System.CodeDom.Compiler;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -13,7 +12,7 @@ namespace soldaRo.Views.TelegramBot{
             BindingContext = _vm = new TelegramBotMetricesViewModel();
             Menu.InitMenu();
 
-            Grid gridMore = new Grid {
+            Grid clearButton = new Grid {
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.End,
                 WidthRequest = 40,
@@ -37,7 +36,7 @@ namespace soldaRo.Views.TelegramBot{
                 }
             };
 
-            Menu.ActionButtons.Children.Add(gridMore);
+            Menu.ActionButtons.Children.Add(clearButton);
         }
     }
 }
