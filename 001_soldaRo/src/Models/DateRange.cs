@@ -99,11 +99,10 @@ namespace soldaRo.Models
                     range = new DateRange(start2, end); break;
                 case PeriodType.CurrentWeek:
                     DateTime end1;
-                    var endDay1 = DateTime.Now.DayOfWeek;
+                    var dayOfWeek = DateTime.Now.DayOfWeek;
                     if(DateTime.Now.DayOfWeek != DayOfWeek.Monday)
                     {
-                        var r = (7 - (int)endDay1) % 7;
-                        end1 = DateTime.Now.Date.AddDays(r);
+                        end1 = DateTime.Now.Date.AddDays((7 - (int)dayOfWeek) % 7);
                     }
                     else end1 = DateTime.Now.Date.AddDays(6);
                     var startWeek = end1.AddDays(-6);

@@ -9,7 +9,7 @@ namespace soldaRo.Models
 
         public bool UseLongName { get; set; }
 
-        public bool UserYesterdayHour { get; set; }
+        public bool UseYesterdayHour { get; set; }
 
         public Action<Guid> Edit { get; set; }
         public Action<Guid> Delete { get; set; }

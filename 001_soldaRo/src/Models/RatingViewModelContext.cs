@@ -8,7 +8,7 @@ namespace soldaRo.Models
         public bool SortByDesc { get; set; }
         public DateRange Period { get; set; }
 
-        public bool UserYesterdayHour { get; set; }
+        public bool UseYesterdayHour { get; set; }
 
         public Action<Guid> Edit { get; set; }
         public Action<Guid> Delete { get; set; }

@@ -61,15 +61,15 @@ namespace soldaRo.ViewModels
             {
                 BackNotification = () =>
                 {
-                    var nrds = SettingsService.Instance.GetRatingDisplaySettings();
-                    if (nrds.SortByDesc != RatingDisplaySettings.SortByDesc
-                        || nrds.YesterdayHour != RatingDisplaySettings.YesterdayHour
-                        || nrds.ShowAll != RatingDisplaySettings.ShowAll
-                        || nrds.IsPie != RatingDisplaySettings.IsPie
-                        || nrds.Use3D != RatingDisplaySettings.Use3D
+                    var newSettings = SettingsService.Instance.GetRatingDisplaySettings();
+                    if (newSettings.SortByDesc != RatingDisplaySettings.SortByDesc
+                        || newSettings.YesterdayHour != RatingDisplaySettings.YesterdayHour
+                        || newSettings.ShowAll != RatingDisplaySettings.ShowAll
+                        || newSettings.IsPie != RatingDisplaySettings.IsPie
+                        || newSettings.Use3D != RatingDisplaySettings.Use3D
                         )
                     {
-                        RatingDisplaySettings = nrds;
+                        RatingDisplaySettings = newSettings;
                         FirePropertyChanged(nameof(RatingDisplaySettings));
                         OnChangePeriod();
                     }

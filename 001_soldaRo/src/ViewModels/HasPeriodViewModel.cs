@@ -49,12 +49,12 @@ namespace soldaRo.ViewModels
 
 
                 CurrentPeriodText = _currentPeriod.ToString();
-                var prew = _currentPeriod.GetPreviewPeriod(GlobalSettings.Period);
+                var previewPeriod = _currentPeriod.GetPreviewPeriod(GlobalSettings.Period);
                 if (SettingsService.Instance.ApplicationSettings.CompareWithLastYear)
                 {
-                    prew = _currentPeriod.GetPreviewYear();
+                    previewPeriod = _currentPeriod.GetPreviewYear();
                 }
-                PreviewPeriodText = prew.ToString();
+                PreviewPeriodText = previewPeriod.ToString();
 
                 FirePropertyChanged(nameof(CurrentPeriod));
                 FirePropertyChanged(nameof(PreviewPeriodText));
@@ -193,8 +193,8 @@ namespace soldaRo.ViewModels
                     }
                     else
                     {
-                        var cp = oldPeriodType == PeriodType.Custom ? (GlobalSettings.CustomPeriod ?? new DateRange(DateTime.Now.Date.AddDays(-1), DateTime.Now.Date)) : (DateRange?)null;
-                        var view = new SelectCustomPeriodView(cp);
+                        var initialPeriod = oldPeriodType == PeriodType.Custom ? (GlobalSettings.CustomPeriod ?? new DateRange(DateTime.Now.Date.AddDays(-1), DateTime.Now.Date)) : (DateRange?)null;
+                        var view = new SelectCustomPeriodView(initialPeriod);
                         view.BackNotification = () =>
                         {
                             GlobalSettings.CustomPeriod = new DateRange(view.ViewModel.DateRange.Start, view.ViewModel.DateRange.End);

@@ -115,7 +115,7 @@ namespace soldaRo.ViewModels
         public IndicatorViewModel(IndicatorViewModelContext modelContext)
         {
             _settings = modelContext.Settings;
-            UseYesterdayHour = modelContext.UserYesterdayHour;
+            UseYesterdayHour = modelContext.UseYesterdayHour;
             Title = _settings.Title;
             _datePeriod = modelContext.Period;
             Delete = modelContext.Delete;
@@ -151,7 +151,7 @@ namespace soldaRo.ViewModels
             }
 
             OlapReportResultModel currentResult = null;
-            Task<OlapReportResultModel> loadSaledCommand = OlapService.Instance.GetOlapReportAsync(
+            Task<OlapReportResultModel> loadCurrentTask = OlapService.Instance.GetOlapReportAsync(
                 DatePeriod,
                 new[] { _settings.Param.Id },
                 filters: FilterService.GetFilters(Settings, GlobalFilters)).ContinueWith(x => currentResult = x.Result);
@@ -191,14 +191,14 @@ namespace soldaRo.ViewModels
             }
 
 
-            Task<OlapReportResultModel> loadPreviewSaledCommand = OlapService.Instance.GetOlapReportAsync(
+            Task<OlapReportResultModel> loadPreviewTask = OlapService.Instance.GetOlapReportAsync(
                 previewRange,
                 new[] { _settings.Param.Id },
                 filters: previewFilters).ContinueWith(x => previewResult = x.Result);
 
             try
             {
-                await Task.WhenAll(loadSaledCommand, loadPreviewSaledCommand);
+                await Task.WhenAll(loadCurrentTask, loadPreviewTask);
             }
             catch (Exception)
             {

@@ -80,19 +80,19 @@ namespace soldaRo.ViewModels
                         var currentGlobalFilters = SettingsService.Instance.ApplicationSettings.Server.GlobalFilters;
                         if (globalFilters.Count == currentGlobalFilters?.Count)
                         {
-                            bool isEmpty = true;
+                            bool sameCodes = true;
                             var globalFilterCodes = globalFilters.Select(x => x.Code).ToArray();
                             var currentGlobalFilterCode = currentGlobalFilters.Select(x => x.Code).ToArray();
-                            foreach (var add in globalFilterCodes)
+                            foreach (var code in globalFilterCodes)
                             {
-                                if (!currentGlobalFilterCode.Contains(add))
+                                if (!currentGlobalFilterCode.Contains(code))
                                 {
-                                    isEmpty = false;
+                                    sameCodes = false;
                                     break;
                                 }
                             }
 
-                            if (isEmpty)
+                            if (sameCodes)
                             {
                                 var isSame = true;
                                 foreach (var filter in globalFilters)
@@ -100,9 +100,9 @@ namespace soldaRo.ViewModels
                                     var current = currentGlobalFilters.First(x => x.Code == filter.Code);
                                     if (current.Values?.Length == filter.Values?.Length)
                                     {
-                                        foreach (var fil in filter.Values)
+                                        foreach (var value in filter.Values)
                                         {
-                                            if (current.Values != null && !current.Values.Contains(fil))
+                                            if (current.Values != null && !current.Values.Contains(value))
                                             {
                                                 isSame = false;
                                                 break;
@@ -433,7 +433,7 @@ namespace soldaRo.ViewModels
                 Settings = settings,
                 Period = this.CurrentPeriod,
                 UseLongName = GlobalSettings != null && GlobalSettings.LongName,
-                UserYesterdayHour = GlobalSettings.YesterdayHour,
+                UseYesterdayHour = GlobalSettings.YesterdayHour,
                 Delete = this.DeleteIndicator,
                 Edit = this.EditIndicator,
                 Copy = this.CopyIndicator,

@@ -70,7 +70,7 @@ namespace soldaRo.ViewModels
             {
                 return;
             }
-            if (!Preferences.ContainsKey("FirstRun"))
+            if (!Preferences.ContainsKey(SettingsViewModel.FirstRunKey))
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {

@@ -58,11 +58,11 @@ namespace soldaRo.ViewModels
         public Command SelectFilterCommand => new Command(async () =>
         {
             var view = new SelectFiltersView(Settings.Filters, false);
-            view.BackNotification = new System.Action(() => {
+            view.BackNotification = () => {
                 Settings.Filters = view.ViewModel.Selected;
                 RatingsService.Save(Settings);
                 OnChangePeriod();
-            });
+            };
             await NavigationService.Instance.NavigateModalAsync(view);
         });
         public Command RefreshDataCommand => new Command(() =>

@@ -224,7 +224,7 @@ namespace soldaRo.ViewModels
         public RatingViewModel(RatingViewModelContext modelContext) : base(true)
         {
             _settings = modelContext.Settings;
-            UseYesterdayHour = modelContext.UserYesterdayHour;
+            UseYesterdayHour = modelContext.UseYesterdayHour;
             Title = _settings.Title;
             _datePeriod = modelContext.Period;
             Delete = modelContext.Delete;

@@ -150,7 +150,7 @@ namespace soldaRo.ViewModels
         }
 
        
-        public void DeleteIndicator(Guid id)
+        public void DeleteRating(Guid id)
         {
             var setting = _ratingSettings.FirstOrDefault(x => x.Id == id);
 
@@ -278,17 +278,15 @@ namespace soldaRo.ViewModels
 
         public void AddForShow(bool init = false)
         {
-            var take = init ? 6 : 2;
-
-            var oll = _ratingSettings.Skip(Ratings?.Count ?? 0).Take(take);
+            var settingsToShow = _ratingSettings.Skip(Ratings?.Count ?? 0).Take(init ? 6 : 2);
 
             if (Ratings != null)
             {
-                foreach (var setting in oll)
+                foreach (var setting in settingsToShow)
                     Ratings.Add(CreateRating(setting));
             }
             else
-                Ratings = new ObservableCollection<RatingViewModel>(oll.Select(CreateRating));
+                Ratings = new ObservableCollection<RatingViewModel>(settingsToShow.Select(CreateRating));
         }
 
         protected override void OnChangePeriod()
@@ -311,9 +309,9 @@ namespace soldaRo.ViewModels
             {
                 Settings = settings,
                 Period = CurrentPeriod,
-                UserYesterdayHour = RatingDisplaySettings.YesterdayHour,
+                UseYesterdayHour = RatingDisplaySettings.YesterdayHour,
                 SortByDesc = RatingDisplaySettings.SortByDesc,
-                Delete = DeleteIndicator,
+                Delete = DeleteRating,
                 Edit = Edit,
                 Copy = Copy,
                 Move = Move

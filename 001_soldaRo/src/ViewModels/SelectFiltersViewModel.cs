@@ -53,21 +53,21 @@ namespace soldaRo.ViewModels
                 IList<FilterModel> defaultFilters = SettingsService.Instance.
                     GetDefaultGlobalFilters(new List<FilterItemValueModel>());
 
-                FilterItemViewModel filterDish = ListFilters.FirstOrDefault(x => x.Filter.Code == "wordDishDelete");
+                FilterItemViewModel filterDishDelete = ListFilters.FirstOrDefault(x => x.Filter.Code == "wordDishDelete");
                 FilterItemViewModel filterOrderDelete = ListFilters.FirstOrDefault(x => x.Filter.Code == "wordOrderDelete");
-                FilterItemViewModel OrderStorned = ListFilters.FirstOrDefault(x => x.Filter.Code == "wordOrderStorned");
+                FilterItemViewModel filterOrderStorned = ListFilters.FirstOrDefault(x => x.Filter.Code == "wordOrderStorned");
 
-                if (filterDish != null)
+                if (filterDishDelete != null)
                 {
-                    filterDish.Filter.Values = defaultFilters.FirstOrDefault(x => x.Code == "wordDishDelete")?.Values;
+                    filterDishDelete.Filter.Values = defaultFilters.FirstOrDefault(x => x.Code == "wordDishDelete")?.Values;
                 }
                 if (filterOrderDelete != null)
                 {
                     filterOrderDelete.Filter.Values = defaultFilters.FirstOrDefault(x => x.Code == "wordOrderDelete")?.Values;
                 }
-                if (OrderStorned != null)
+                if (filterOrderStorned != null)
                 {
-                    OrderStorned.Filter.Values = defaultFilters.FirstOrDefault(x => x.Code == "wordOrderStorned")?.Values;
+                    filterOrderStorned.Filter.Values = defaultFilters.FirstOrDefault(x => x.Code == "wordOrderStorned")?.Values;
                 }
             }
         }

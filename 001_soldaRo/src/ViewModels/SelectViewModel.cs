@@ -13,11 +13,11 @@ namespace soldaRo.ViewModels
     {
         public SelectViewModel(IList<T> items, IList<T> selected, bool isMultiple, bool isAutoClose)
         {
-            var temp = new SelectItemViewModel<T>[items.Count];
+            var itemViewModels = new SelectItemViewModel<T>[items.Count];
             for (var i = 0; i < items.Count; i++)
             {
-                temp[i] = new SelectItemViewModel<T>(selected.Contains(items[i]), items[i]);
-                temp[i].PropertyChanged += async (s, e) =>
+                itemViewModels[i] = new SelectItemViewModel<T>(selected.Contains(items[i]), items[i]);
+                itemViewModels[i].PropertyChanged += async (s, e) =>
                 {
                     var itemVm = (SelectItemViewModel<T>) s;
                     if (itemVm.IsSelect && !isMultiple)
@@ -30,11 +30,11 @@ namespace soldaRo.ViewModels
                             }
                         }
 
-                        foreach (var item1 in _originItems)
+                        foreach (var originItem in _originItems)
                         {
-                            if (!item1.Equals(s))
+                            if (!originItem.Equals(s))
                             {
-                                item1.IsSelect = false;
+                                originItem.IsSelect = false;
                             }
                         }
                     }
@@ -44,7 +44,7 @@ namespace soldaRo.ViewModels
                 };
             }
 
-            Items = temp;
+            Items = itemViewModels;
             _originItems = Items;
         }
 

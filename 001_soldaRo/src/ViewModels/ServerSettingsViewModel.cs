@@ -129,10 +129,10 @@ namespace soldaRo.ViewModels
                                     Settings.BgPath = Path.Combine(
                                         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                                         $"{Guid.NewGuid()}.jpg");
-                                    var stream2 = new MemoryStream();
-                                    image.Encode(SKEncodedImageFormat.Jpeg, 100).SaveTo(stream2);
-                                    File.WriteAllBytes(Settings.BgPath, stream2.ToArray());
-                                    stream2.Dispose();
+                                    var jpegStream = new MemoryStream();
+                                    image.Encode(SKEncodedImageFormat.Jpeg, 100).SaveTo(jpegStream);
+                                    File.WriteAllBytes(Settings.BgPath, jpegStream.ToArray());
+                                    jpegStream.Dispose();
                                 }
                             }
                         }

@@ -7,7 +7,7 @@ using soldaRo.Views;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
-using ApplicationSettings = Xamarin.Essentials.Preferences;
+using Xamarin.Essentials;
 using ServerSettings = soldaRo.Models.ServerSettingsModel;
 
 namespace soldaRo.ViewModels
@@ -40,10 +40,10 @@ namespace soldaRo.ViewModels
         public SettingsViewModel()
         {
             Title = LocalizationService.Instance.GetLocalization("navBarTitleOptions");
-            if (!ApplicationSettings.ContainsKey(FirstRunKey))
+            if (!Preferences.ContainsKey(FirstRunKey))
             {
                 SetDefaultSettings();
-                ApplicationSettings.Set(FirstRunKey, true);
+                Preferences.Set(FirstRunKey, true);
             }
             else
             {
@@ -65,7 +65,7 @@ namespace soldaRo.ViewModels
             };
             SettingsService.Instance.ApplicationSettings = Settings;
             SettingsService.Instance.SaveCurrentSettings();
-            if (!ApplicationSettings.Get(FirstRunKey, false))
+            if (!Preferences.Get(FirstRunKey, false))
             {
                 Application.Current.MainPage.DisplayAlert("",
                     LocalizationService.Instance.GetLocalization("messageFirstLaunchText"), "OK");
@@ -86,13 +86,13 @@ namespace soldaRo.ViewModels
                     if (await NetworkService.Instance.LoginAsync())
                     {
                         await NetworkService.Instance.GetLicenseInfoAsync(null);
-                        var goto1 = false;
+                        var isSynced = false;
                         if (LocalizationService.Instance.CurrentLang != Settings.LangCode)
                         {
                             LocalizationService.Instance.CurrentLang = Settings.LangCode;
                             var view = new SettingsView();
                             await SettingsService.Instance.SyncDataWithServer();
-                            goto1 = true;
+                            isSynced = true;
                             NavigationService.Instance.NavigationWithClear(view);
 
                             if (Application.Current.MainPage is MainView mainView)
@@ -101,7 +101,7 @@ namespace soldaRo.ViewModels
                             }
                         }
 
-                        if (!goto1 && (SettingsService.Instance.ApplicationSettings.Server.OlapFilterValues == null ||
+                        if (!isSynced && (SettingsService.Instance.ApplicationSettings.Server.OlapFilterValues == null ||
                             SettingsService.Instance.ApplicationSettings.Server.OlapFilterValues.SaleMarkets.Count==0))
                         {
                             await SettingsService.Instance.SyncDataWithServer();

@@ -141,9 +141,9 @@ namespace soldaRo.ViewModels.Reports
                 report.Data = new Dictionary<string, string>[0];
 
             var values = new List<FilterItemValueModel>(report.Data.Count);
-            foreach (var value in report.Data)
+            foreach (var row in report.Data)
             {
-                var val = value.Values.First();
+                var val = row.Values.First();
                 values.Add(new FilterItemValueModel(LocalizationService.Instance.GetLocalization(val), val));
             }
 
@@ -186,8 +186,7 @@ namespace soldaRo.ViewModels.Reports
 
             view.BackNotification = () =>
             {
-                var data = view.GetViewModel<FilterItemValueModel>();
-                var selectedValues = data!.SelectedItems.ToArray();
+                var selectedValues = view.GetViewModel<FilterItemValueModel>()!.SelectedItems.ToArray();
                 if ((selectedValues == null || selectedValues.Length == 0) && values.Count == 0) return;
 
                 if (isEdit)

@@ -29,17 +29,17 @@ namespace soldaRo.ViewModels.Reports
 
 		public ObservableCollection<ReportItemViewModel> Reports 
         {
-            get => _reportsField;
+            get => _reports;
 			set
 			{
 				if (Equals(Reports, value))
 					return;
-				_reportsField = value;
+				_reports = value;
 				FirePropertyChanged(nameof(Reports));
 			}
 		} 
 
-		ObservableCollection<ReportItemViewModel> _reportsField;
+		ObservableCollection<ReportItemViewModel> _reports;
 		public Command AddCommand => new Command(() => {
 					var view = new ReportSettingsView(new ReportSettingsModel {
 						Id = Guid.NewGuid(),

@@ -54,11 +54,11 @@ namespace soldaRo.ViewModels.TelegramBot
 
             DeleteCommand = new Command<TelegramBotTriggerItemViewModel>(p =>
             {
-                var indexes = Triggers.Where(x => x.Trigger.Order > p.Trigger.Order).ToArray();
+                var followingTriggers = Triggers.Where(x => x.Trigger.Order > p.Trigger.Order).ToArray();
                 Triggers.Remove(p);
-                foreach (var itm in indexes)
+                foreach (var item in followingTriggers)
                 {
-                    itm.Trigger.Order--;
+                    item.Trigger.Order--;
                 }
             });
 
