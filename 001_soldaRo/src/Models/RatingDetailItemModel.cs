@@ -19,7 +19,7 @@ namespace soldaRo.Models
                 if (ValueType == "DURATION_IN_SECONDS")
                 {
                     return Value.HasValue
-                        ? TimeSpan.FromSeconds((int) Value.Value).ToString(@"hh\:mm\:ss")
+                        ? $@"{(int) Value.Value / 3600:D2}:{TimeSpan.FromSeconds((int) Value.Value):mm\:ss}"
                         : "00:00:00";
                 }
                 return Value?.ToString("N2");

@@ -30,7 +30,7 @@ namespace soldaRo.Services
             var plist = PlistHelper.ParsePlist(content);
 
             if (!plist.ContainsKey("servers") ||
-                (plist["servers"] as Dictionary<string, object>)?.Count == 0)
+                (plist["servers"] as List<object>)?.Count == 0)
             {
                 return;
             }
@@ -98,6 +98,7 @@ namespace soldaRo.Services
         {
             if (settings == null)
             {
+                ImportInProcess = false;
                 return;
             }
 

@@ -88,7 +88,7 @@ namespace soldaRo.Services
                     string[] hours = null;
                     if (SettingsService.Instance.ApplicationSettings.Server.CloseHour == null)
                         hours = Enumerable.Range(0, DateTime.Now.Hour + 1).Select(x => x.ToString("D2")).ToArray();
-                    else if (SettingsService.Instance.ApplicationSettings.Server.CloseHour <
+                    else if (SettingsService.Instance.ApplicationSettings.Server.CloseHour <=
                         DateTime.Now.Hour)
                         hours = Enumerable
                             .Range((int) SettingsService.Instance.ApplicationSettings.Server.CloseHour,

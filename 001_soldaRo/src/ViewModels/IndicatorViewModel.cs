@@ -169,7 +169,7 @@ namespace soldaRo.ViewModels
                 }
                 else
                 {
-                    if (SettingsService.Instance.ApplicationSettings.Server.CloseHour < DateTime.Now.Hour)
+                    if (SettingsService.Instance.ApplicationSettings.Server.CloseHour <= DateTime.Now.Hour)
                     {
                         int closeHour = SettingsService.Instance.ApplicationSettings.Server.CloseHour.Value;
                         items = Enumerable.Range(closeHour, DateTime.Now.Hour - closeHour + 1).Select(x => x.ToString("D2")).ToArray();
@@ -177,7 +177,7 @@ namespace soldaRo.ViewModels
                     else
                     {
                         items = Enumerable.Range(0, DateTime.Now.Hour + 1).Select(x => x.ToString("D2")).ToArray();
-                        items = items.Concat(Enumerable.Range(SettingsService.Instance.ApplicationSettings.Server.CloseHour.Value, 23).Select(x => x.ToString("D2"))).ToArray();
+                        items = items.Concat(Enumerable.Range(SettingsService.Instance.ApplicationSettings.Server.CloseHour.Value, 24 - SettingsService.Instance.ApplicationSettings.Server.CloseHour.Value).Select(x => x.ToString("D2"))).ToArray();
                     }
                 }
 
@@ -299,7 +299,7 @@ namespace soldaRo.ViewModels
         {
             if (Settings?.Param?.Type == "DURATION_IN_SECONDS")
             {
-                return value.HasValue ? TimeSpan.FromSeconds((int)value.Value).ToString(@"hh\:mm\:ss") : "00:00:00";
+                return value.HasValue ? $@"{(int)value.Value / 3600:D2}:{TimeSpan.FromSeconds((int)value.Value):mm\:ss}" : "00:00:00";
             }
             return value?.ToString("N2");
         }

@@ -474,7 +474,7 @@ namespace soldaRo.ViewModels
             if (Settings?.Param?.Type == "DURATION_IN_SECONDS")
             {
                 if (value != null)
-                    return TimeSpan.FromSeconds((int)value.Value).ToString("hh\\:mm\\:ss");
+                    return $@"{(int)value.Value / 3600:D2}:{TimeSpan.FromSeconds((int)value.Value):mm\:ss}";
                 else return "00:00:00";
             }
             else

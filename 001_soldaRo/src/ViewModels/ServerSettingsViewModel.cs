@@ -89,7 +89,7 @@ namespace soldaRo.ViewModels
                         return;
                     }
 
-                    using (var stream = new SKManagedStream(await result.OpenReadAsync()))
+                    using (var stream = new SKManagedStream(await result.OpenReadAsync(), true))
                     {
                         using (var original = SKBitmap.Decode(stream))
                         {
@@ -281,7 +281,7 @@ namespace soldaRo.ViewModels
                         await Share.RequestAsync(new ShareFileRequest
                         {
                             Title = LocalizationService.Instance.GetLocalization("exportMessageTitle"),
-                            File = new ShareFile(fileName, "application/octetstream")
+                            File = new ShareFile(fileName, "application/octet-stream")
                         });
                     }
                     catch
@@ -297,7 +297,7 @@ namespace soldaRo.ViewModels
 
         public int BgAlphaValue
         {
-            get => (int)(_settings.Opacity * 100);
+            get => (int)Math.Round(_settings.Opacity * 100);
             set
             {
                 if (BgAlphaValue == value)
@@ -311,6 +311,6 @@ namespace soldaRo.ViewModels
             }
         }
 
-        public string BgAlphaText => $"{_settings.Opacity * 100} %";
+        public string BgAlphaText => $"{BgAlphaValue} %";
     }
 }
