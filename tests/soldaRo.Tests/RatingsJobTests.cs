@@ -92,7 +92,7 @@ namespace soldaRo.Tests
 
                 var preview = Expected(1, Waiter, maxHour: DateTime.Now.Hour).FirstOrDefault();
                 var rating = vm.Ratings.First(r => r.Title == "Revenue by waiter");
-                Assert.Equal((preview.Name, (double?)preview.Percent), (rating.PreviewName, rating.PreviewPeriodPercent));
+                Assert.Equal((preview.Name, preview.Name == null ? null : (double?)preview.Percent), (rating.PreviewName, rating.PreviewPeriodPercent));
                 Assert.Contains(session.Iiko.Received, r => r.Contains($"\"HourClose\":{{\"filterType\":\"IncludeValues\",\"values\":[{string.Join(",", Enumerable.Range(0, DateTime.Now.Hour + 1).Select(h => $"\"{h:D2}\""))}]"));
 
                 // a close hour later than now: the previous day counts from the close hour on and up to this hour

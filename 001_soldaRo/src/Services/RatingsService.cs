@@ -183,7 +183,7 @@ namespace soldaRo.Services
                 var sum = ratingItems.Sum(x => x.Value);
                 foreach (var item in ratingItems)
                 {
-                    item.Percent = sum == 0 ? 0 : (double?) (item.Value / sum) * 100;
+                    item.Percent = sum == 0 && item.Value != null ? 0 : (double?) (item.Value / sum) * 100;
                     item.Progress = item.Percent / 100;
                 }
             }
