@@ -1,6 +1,7 @@
 // Part of the Xamarin.Forms stand-in: bindings (dotted/indexed paths, converters, string formats, modes, sources).
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -53,7 +54,8 @@ namespace Xamarin.Forms
         readonly BindableProperty _property;
         readonly Binding _binding;
         readonly (string Name, string Index)[] _parts;
-        readonly List<Action> _unsubscribe = new List<Action>();
+        // A queue: view models change their properties from pool threads (no main thread here), so two applies can meet.
+        readonly ConcurrentQueue<Action> _unsubscribe = new ConcurrentQueue<Action>();
         object _leaf;
         PropertyInfo _leafProperty;
         object[] _leafIndex;
@@ -84,8 +86,10 @@ namespace Xamarin.Forms
 
         void Unsubscribe()
         {
-            _unsubscribe.ForEach(a => a());
-            _unsubscribe.Clear();
+            while (_unsubscribe.TryDequeue(out var unsubscribe))
+            {
+                unsubscribe();
+            }
         }
 
         public void Apply()
@@ -249,13 +253,13 @@ namespace Xamarin.Forms
                     }
                 };
                 npc.PropertyChanged += h;
-                _unsubscribe.Add(() => npc.PropertyChanged -= h);
+                _unsubscribe.Enqueue(() => npc.PropertyChanged -= h);
             }
             if (source is INotifyCollectionChanged ncc && matches("Item"))
             {
                 NotifyCollectionChangedEventHandler h = (s, e) => Apply();
                 ncc.CollectionChanged += h;
-                _unsubscribe.Add(() => ncc.CollectionChanged -= h);
+                _unsubscribe.Enqueue(() => ncc.CollectionChanged -= h);
             }
         }
 

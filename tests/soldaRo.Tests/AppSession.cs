@@ -108,9 +108,13 @@ namespace soldaRo.Tests
             FilePicker.HostPick = null;
         }
 
+        // The logout of the sleep lands before the server stops: a request that meets a closing listener faults a task
+        // nobody observes, and the app logs out on that in whichever session is running when it is collected.
         public void Dispose()
         {
+            var logout = "GET /resto/api/logout?key=" + NetworkService.Instance.GetCurrentKey();
             Application.Current?.SendSleep();
+            System.Threading.SpinWait.SpinUntil(() => logout.EndsWith("=") || Iiko.Received.Contains(logout), 2000);
             Phone.Dispose();
             Iiko.Dispose();
             Bot.Dispose();
