@@ -112,9 +112,9 @@ namespace soldaRo.Tests
         // nobody observes, and the app logs out on that in whichever session is running when it is collected.
         public void Dispose()
         {
-            var logout = "GET /resto/api/logout?key=" + NetworkService.Instance.GetCurrentKey();
+            var key = NetworkService.Instance.GetCurrentKey();
             Application.Current?.SendSleep();
-            System.Threading.SpinWait.SpinUntil(() => logout.EndsWith("=") || Iiko.Received.Contains(logout), 2000);
+            System.Threading.SpinWait.SpinUntil(() => key == null || Iiko.Received.Contains("GET /resto/api/logout?key=" + key), 2000);
             Phone.Dispose();
             Iiko.Dispose();
             Bot.Dispose();
